@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+
+using FloodedRenderEngine;
+
+/// <summary>
+/// XACT wrapper used through static methods on one instance, with one sound bank and one wave bank
+/// for each SoundCategory.
+/// </summary>
+public sealed class AudioManager : GameComponent
+{
+    // Fields
+    AudioEngine audioEngine;
+    Dictionary<int, SoundBank> soundBanks = new Dictionary<int, SoundBank>();
+    Dictionary<int, WaveBank> waveBanks = new Dictionary<int, WaveBank>();
+
+    sealed class ActiveCue
+    {
+        // Methods
+        public ActiveCue()
+        {
+        }
+
+        // Fields
+        public Cue Cue;
+        public Vector3 Position;
+        public Vector3 Velocity;
+    }
+
+    private AudioManager(Game game, string filename)
+        : base(game)
+    {
+        // With no audio hardware, audioEngine stays null and the play methods that check it do
+        // nothing.
+        try
+        {
+            audioEngine = new AudioEngine(filename);
+        }
+        catch (NoAudioHardwareException)
+        {
+            audioEngine = null;
+
+            foreach (SoundBank soundBank in soundBanks.Values)
+            {
+                soundBank.Dispose();
+            }
+            foreach (WaveBank waveBank in waveBanks.Values)
+            {
+                waveBank.Dispose();
+            }
+        }
+    }
+    static AudioManager instance = null;
+    private static AudioListener listener = new AudioListener();
+    private static AudioEmitter emitter = new AudioEmitter();
+    private static List<ActiveCue> activeCues = new List<ActiveCue>();
+    private static Stack<ActiveCue> cuePool = new Stack<ActiveCue>();
+
+    public static AudioListener GetListener()
+    {
+        return listener;
+    }
+
+    public static void SetListener(AudioListener aL)
+    {
+        listener = aL;
+    }
+
+    public static void Initialize(Game game, string filename)
+    {
+        // Must run before the other static members are used, since they go through instance;
+        // adding it as a game component lets Update run every frame.
+        instance = new AudioManager(game, filename);
+        if (game != null)
+        {
+            game.Components.Add(instance);
+        }
+
+    }
+
+    public static void SetGlobalVariables()
+    {
+        instance.audioEngine.SetGlobalVariable(ResourceStrings.GetString(-921618847), GameManager.MusicVolume);
+        instance.audioEngine.SetGlobalVariable(ResourceStrings.GetString(-921618861), GameManager.SoundVolume);
+    }
+
+    /// <summary>
+    /// Removes the bank entries without disposing them.
+    /// </summary>
+    public static void UnloadBank(SoundCategory qType)
+    {
+        if (instance.soundBanks.ContainsKey((int)qType))
+        {
+            instance.soundBanks.Remove((int)qType);
+        }
+        if (instance.waveBanks.ContainsKey((int)qType))
+        {
+            instance.waveBanks.Remove((int)qType);
+        }
+    }
+
+    public static void LoadBank(SoundCategory qType)
+    {
+        // Bank file names are built from a shared prefix, the category name, and an extension for
+        // each bank type. A category that is already loaded is skipped.
+        if (!instance.soundBanks.ContainsKey((int)qType))
+        {
+            instance.soundBanks.Add((int)qType, new SoundBank(instance.audioEngine, ResourceStrings.GetString(-921618877) + qType.ToString() + ResourceStrings.GetString(-921618762)));
+        }
+        if (!instance.waveBanks.ContainsKey((int)qType))
+        {
+            instance.waveBanks.Add((int)qType, new WaveBank(instance.audioEngine, ResourceStrings.GetString(-921618877) + qType.ToString() + ResourceStrings.GetString(-921618781)));
+        }
+    }
+
+    public static Cue GetCue2(SoundCategory qType, string cueName)
+    {
+        // The dictionary indexer throws KeyNotFoundException for a category that was never loaded.
+        if (instance == null || instance.audioEngine == null ||
+            instance.soundBanks[(int)qType] == null ||
+            instance.waveBanks[(int)qType] == null)
+        {
+            return null;
+        }
+        return instance.soundBanks[(int)qType].GetCue(cueName);
+    }
+
+    public static void PlaySound(SoundCategory qType, string cueName)
+    {
+        if (instance != null && instance.audioEngine != null &&
+            instance.soundBanks[(int)qType] != null &&
+            instance.waveBanks[(int)qType] != null)
+        {
+            instance.soundBanks[(int)qType].PlayCue(cueName);
+        }
+    }
+
+    public static void PlaySoundAt(SoundCategory qType, string cueName, Vector2 position, Vector2 velocity)
+    {
+        // Sounds more than 1000 units from the listener in the XY plane are not played at all.
+        if (Vector2.Distance(new Vector2(listener.Position.X, listener.Position.Y), position) > 1000)
+        {
+            return;
+        }
+
+        emitter.Position = new Vector3(position, 0);
+        emitter.Forward = Vector3.Zero;
+        emitter.Up = Vector3.Zero;
+        emitter.Velocity = new Vector3(velocity, 0);
+
+        instance.soundBanks[(int)qType].PlayCue(cueName, listener, emitter);
+    }
+
+    /// <summary>
+    /// Returns the cue so callers can control it; the entry is kept and its 3D position reapplied
+    /// each frame until it stops.
+    /// </summary>
+    public static Cue PlayCueAt(SoundCategory qType, string cueName, Vector2 position, Vector2 velocity)
+    {
+        if (Vector2.Distance(new Vector2(listener.Position.X, listener.Position.Y), position) > 1000)
+        {
+            return null;
+        }
+        ActiveCue vEntry;
+        // Entries are recycled through cuePool to avoid allocating one per sound.
+        if (cuePool.Count > 0)
+        {
+            vEntry = cuePool.Pop();
+
+        }
+        else
+        {
+            vEntry = new ActiveCue();
+        }
+
+        vEntry.Cue = instance.soundBanks[(int)qType].GetCue(cueName);
+        vEntry.Position = new Vector3(position, 0);
+        vEntry.Velocity = new Vector3(velocity, 0);
+        ApplyPosition(vEntry);
+
+        vEntry.Cue.Play();
+
+        activeCues.Add(vEntry);
+        return vEntry.Cue;
+    }
+
+    public override void Update(GameTime gameTime)
+    {
+        int cueIndex = 0;
+        // Removes in place without advancing the index, so the next entry moves into the freed
+        // slot and is not skipped.
+        while (cueIndex < activeCues.Count)
+        {
+            ActiveCue vEntry = activeCues[cueIndex];
+            if (vEntry.Cue.IsStopped)
+            {
+                vEntry.Cue.Dispose();
+                cuePool.Push(vEntry);
+                activeCues.RemoveAt(cueIndex);
+            }
+            else
+            {
+                ApplyPosition(vEntry);
+                cueIndex++;
+            }
+        }
+
+        if (audioEngine != null)
+        {
+            audioEngine.Update();
+        }
+
+        base.Update(gameTime);
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        try
+        {
+            if (disposing)
+            {
+
+                foreach (SoundBank soundBank in soundBanks.Values)
+                {
+                    soundBank.Dispose();
+                }
+                foreach (WaveBank waveBank in waveBanks.Values)
+                {
+                    waveBank.Dispose();
+                }
+                waveBanks.Clear();
+                soundBanks.Clear();
+                if (audioEngine != null)
+                {
+                    audioEngine.Dispose();
+                    audioEngine = null;
+                }
+            }
+        }
+        finally
+        {
+            base.Dispose(disposing);
+        }
+    }
+
+    /// <summary>
+    /// One shared emitter is reused for every cue, and Apply3D takes its values at call time.
+    /// </summary>
+    private static void ApplyPosition(ActiveCue vEntry)
+    {
+        emitter.Position = vEntry.Position;
+        emitter.Forward = Vector3.Zero;
+        emitter.Up = Vector3.Zero;
+        emitter.Velocity = vEntry.Velocity;
+
+        vEntry.Cue.Apply3D(listener, emitter);
+    }
+}

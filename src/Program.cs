@@ -1,0 +1,10 @@
+internal static class Program
+{
+	private static void Main(string[] args)
+	{
+		using (var game = new MainGame())
+		{
+			game.Run();
+		}
+	}
+}
