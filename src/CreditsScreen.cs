@@ -14,9 +14,9 @@ sealed class CreditsScreen : GameScreen
 
     public CreditsScreen()
     {
-        bk(false);
-        bl(TimeSpan.FromSeconds(0.5));
-        bk(TimeSpan.FromSeconds(0.5));
+        IsPopup = false;
+        TransitionOffTime = TimeSpan.FromSeconds(0.5);
+        TransitionOnTime = TimeSpan.FromSeconds(0.5);
         m_scrollOffset = GameManager.ScreenSize.Y * 0.85f;
     }
 
@@ -32,7 +32,7 @@ sealed class CreditsScreen : GameScreen
 
     public override void HandleInput(InputManager input)
     {
-        if (input.ht(GameManager.ActivePlayer))
+        if (input.IsBackPressed(GameManager.ActivePlayer))
         {
             ExitScreen();
         }
@@ -102,18 +102,18 @@ sealed class CreditsScreen : GameScreen
 	        string str = CreditsText.CreditsLines[i];
 	        if (str != string.Empty)
 	        {
-            	DrawingManager.DrawOnHudLayer(pi().pq(), str, position, new Color(0.0f, 0.0f, 0.0f) * depthAlphaMultiplier * pj(), 0.0f, Vector2.Zero, defaultStringScale, SpriteEffects.None, 0.0f, 1);
+            	DrawingManager.DrawOnHudLayer(ScreenManager.Font, str, position, new Color(0.0f, 0.0f, 0.0f) * depthAlphaMultiplier * TransitionAlpha, 0.0f, Vector2.Zero, defaultStringScale, SpriteEffects.None, 0.0f, 1);
 	        }
 
 	        position.Y = position.Y + 40 * GameManager.WidthScale;
         }
 
         Vector2 strPos = new Vector2(150, GameManager.ScreenSize.Y - 100);
-        DrawingManager.DrawOnHudLayer(pi().cc, strPos, null, Color.White * pj(), 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
+        DrawingManager.DrawOnHudLayer(ScreenManager.ButtonBTexture, strPos, null, Color.White * TransitionAlpha, 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
 
         string on = ResourceStrings.GetString(-921619137);
-        strPos.X += (pi().cc.Width * 1.0f) + 10;
+        strPos.X += (ScreenManager.ButtonBTexture.Width * 1.0f) + 10;
         strPos.Y = strPos.Y + 5;
-        DrawingManager.DrawOnHudLayer(pi().pq(), on, strPos, Color.Black * pj(), 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
+        DrawingManager.DrawOnHudLayer(ScreenManager.Font, on, strPos, Color.Black * TransitionAlpha, 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
    }
 }

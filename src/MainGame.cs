@@ -1,6 +1,5 @@
 #region Using Statements
 using System;
-using FloodedRenderEngine.PhysicsObjects;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;

@@ -24,8 +24,8 @@ public sealed class MainMenuScreen : MenuScreen
 
     public MainMenuScreen()
     {
-        bl(TimeSpan.FromSeconds(0.5));
-        bk(TimeSpan.FromSeconds(0.5));
+        TransitionOffTime = TimeSpan.FromSeconds(0.5);
+        TransitionOnTime = TimeSpan.FromSeconds(0.5);
     }
 
     public override void LoadContent()
@@ -34,23 +34,23 @@ public sealed class MainMenuScreen : MenuScreen
         GetEntries().Clear();
 
         MenuEntry play = new MenuEntry(ResourceStrings.GetString(-921618646));
-        play.dx(OpenPuzzleSelect);
+        play.SubscribeSelected(OpenPuzzleSelect);
         GetEntries().Add(play);
 
         MenuEntry credits = new MenuEntry(ResourceStrings.GetString(-921618658));
-        credits.dx(OpenCredits);
+        credits.SubscribeSelected(OpenCredits);
         GetEntries().Add(credits);
 
         MenuEntry exit = new MenuEntry(ResourceStrings.GetString(-921618676));
-        exit.dx(ConfirmExit);
+        exit.SubscribeSelected(ConfirmExit);
         GetEntries().Add(exit);
 
-        overlayTexture = pi().po().Load<Texture2D>(ResourceStrings.GetString(-921618572));
-        backgroundTexture = pi().po().Load<Texture2D>(ResourceStrings.GetString(-921618593));
+        overlayTexture = ScreenManager.Content.Load<Texture2D>(ResourceStrings.GetString(-921618572));
+        backgroundTexture = ScreenManager.Content.Load<Texture2D>(ResourceStrings.GetString(-921618593));
 
-        avatar.LoadContent(pi().po(), pi().pm());
+        avatar.LoadContent(ScreenManager.Content, ScreenManager.GraphicsDevice);
         // The render target takes the overlay's size, so the overlay must load before this line.
-        avatarTarget = new RenderTarget2D(pi().pm(), overlayTexture.Width, overlayTexture.Height, false, SurfaceFormat.Color, DepthFormat.Depth24, 0, RenderTargetUsage.DiscardContents);
+        avatarTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, overlayTexture.Width, overlayTexture.Height, false, SurfaceFormat.Color, DepthFormat.Depth24, 0, RenderTargetUsage.DiscardContents);
 
         base.LoadContent();
     }
@@ -72,10 +72,10 @@ public sealed class MainMenuScreen : MenuScreen
 
     public override void HandleInput(InputManager input)
     {
-        // Held, not pressed, so co is called every frame while X stays down in trial mode.
+        // Held, not pressed, so ShowPurchaseScreen is called every frame while X stays down in trial mode.
         if (GameManager.IsTrialMode && input.IsButtonHeld(Buttons.X))
         {
-            pi().co();
+            ScreenManager.ShowPurchaseScreen();
         }
 
         base.HandleInput(input);
@@ -103,27 +103,27 @@ public sealed class MainMenuScreen : MenuScreen
 
     protected void OpenPuzzleSelect(object sender, PlayerIndexEventArgs e)
     {
-        pi().cn(new PuzzleSelectScreen());
+        ScreenManager.AddScreen(new PuzzleSelectScreen());
     }
 
     protected void OpenCredits(object sender, PlayerIndexEventArgs e)
     {
-        pi().cn(new CreditsScreen());
+        ScreenManager.AddScreen(new CreditsScreen());
     }
 
     protected void ConfirmExit(object sender, PlayerIndexEventArgs e)
     {
         MessageBoxScreen con = new MessageBoxScreen(string.Empty, ResourceStrings.GetString(-921618503), (int)e.GetPlayerIndex(), true);
-        con.dj(ExitGame);
-        pi().cn(con);
+        con.SubscribeAccepted(ExitGame);
+        ScreenManager.AddScreen(con);
     }
 
     protected void ExitGame(object sender, PlayerIndexEventArgs e)
     {
-        // Exit only when bm is false.
-        if (!bm())
+        // Exit only when IsExiting is false.
+        if (!IsExiting)
         {
-            pi().pl().Exit();
+            ScreenManager.Game.Exit();
             ExitScreen();
         }
     }
@@ -146,14 +146,14 @@ public sealed class MainMenuScreen : MenuScreen
         // overlay lies over the avatar; Draw then shows the result.
         DrawingManager.RenderTargetManager.SwitchTo(avatarTarget);
 
-		pi().pp().Begin();
-        pi().pp().Draw(backgroundTexture, new Vector2(0, 0), Color.White);
+		ScreenManager.SpriteBatch.Begin();
+        ScreenManager.SpriteBatch.Draw(backgroundTexture, new Vector2(0, 0), Color.White);
 		if (avatar != null)
         {
-	        avatar.DrawDirect(new Vector2(337, 361), 0, Color.White, pi().pp());
+	        avatar.DrawDirect(new Vector2(337, 361), 0, Color.White, ScreenManager.SpriteBatch);
 		}
-		pi().pp().Draw(overlayTexture, new Vector2(0, 0), Color.White);
-		pi().pp().End();
+		ScreenManager.SpriteBatch.Draw(overlayTexture, new Vector2(0, 0), Color.White);
+		ScreenManager.SpriteBatch.End();
         // Restores the default target so later drawing goes to the screen.
         DrawingManager.RenderTargetManager.SwitchTo(RenderTargetInstance.Default);
 
@@ -162,18 +162,18 @@ public sealed class MainMenuScreen : MenuScreen
 
     public override void Draw(float transitionAlpha)
     {
-        DrawingManager.DrawOnHudLayer(avatarTarget, new Vector2(0, 0), null, Color.White * pj(), 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
+        DrawingManager.DrawOnHudLayer(avatarTarget, new Vector2(0, 0), null, Color.White * TransitionAlpha, 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
 
         if (GameManager.IsTrialMode)
         {
 			Vector2 strPos = new Vector2(120, GameManager.ScreenSize.Y - 130);
-			DrawingManager.DrawOnHudLayer(pi().cd, strPos, null, Color.White * pj(), 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
+			DrawingManager.DrawOnHudLayer(ScreenManager.ButtonXTexture, strPos, null, Color.White * TransitionAlpha, 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
 
 	        var on = ResourceStrings.GetString(-921618531);
-	        strPos.X += (pi().cd.Width * 1.0f) + 10;
+	        strPos.X += (ScreenManager.ButtonXTexture.Width * 1.0f) + 10;
 	        strPos.Y = strPos.Y + 5;
 
-	        DrawingManager.DrawOnHudLayer(pi().pq(), on, new Vector2(strPos.X + 2, strPos.Y + 2), new Color(0, 0, 0) * pj(), 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
+	        DrawingManager.DrawOnHudLayer(ScreenManager.Font, on, new Vector2(strPos.X + 2, strPos.Y + 2), new Color(0, 0, 0) * TransitionAlpha, 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
         }
 
         base.Draw(transitionAlpha);
@@ -195,7 +195,7 @@ public sealed class MainMenuScreen : MenuScreen
                 {
                     if (!avatar.IsLoadComplete)
                     {
-                        avatar.LoadContent(pi().po(), pi().pm());
+                        avatar.LoadContent(ScreenManager.Content, ScreenManager.GraphicsDevice);
                     }
 
                     if (avatar.NeedsNewAvatar)

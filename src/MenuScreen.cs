@@ -22,8 +22,8 @@ public abstract class MenuScreen : GameScreen
 
     protected MenuScreen()
     {
-        bk(TimeSpan.FromSeconds(1.0));
-        bl(TimeSpan.FromSeconds(1.0));
+        TransitionOnTime = TimeSpan.FromSeconds(1.0);
+        TransitionOffTime = TimeSpan.FromSeconds(1.0);
         ControllingPlayer = (Int32)GameManager.ActivePlayer;
         UseFadeTransition = false;
     }
@@ -55,19 +55,19 @@ public abstract class MenuScreen : GameScreen
 
     public static void LoadEntryContent(ContentManager content)
     {
-        MenuEntry.dx(content);
+        MenuEntry.LoadContent(content);
     }
 
     public static void UnloadEntryContent()
     {
-        MenuEntry.pv();
+        MenuEntry.UnloadContent();
     }
 
     public override void HandleInput(InputManager input)
     {
         if (ControllingPlayer > -1)
         {
-            if (input.ho((PlayerIndex)ControllingPlayer))
+            if (input.IsUpPressed((PlayerIndex)ControllingPlayer))
             {
                 // Moves are clamped at both ends rather than wrapping.
                 CurrentIndex--;
@@ -80,7 +80,7 @@ public abstract class MenuScreen : GameScreen
                 AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921619201));
             }
 
-            if (input.hp((PlayerIndex)ControllingPlayer))
+            if (input.IsDownPressed((PlayerIndex)ControllingPlayer))
             {
                 CurrentIndex++;
 
@@ -91,16 +91,16 @@ public abstract class MenuScreen : GameScreen
                 AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921619201));
             }
 
-            // Select and cancel are accepted only when pg is above 0.9 or below 0.1, so not
+            // Select and cancel are accepted only when TransitionPosition is above 0.9 or below 0.1, so not
             // mid-transition.
-            if (pg() > 0.9f || pg() < 0.1f)
+            if (TransitionPosition > 0.9f || TransitionPosition < 0.1f)
             {
-                if (input.hs((PlayerIndex)ControllingPlayer))
+                if (input.IsConfirmPressed((PlayerIndex)ControllingPlayer))
                 {
                     AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921619237));
                     OnSelectEntry(CurrentIndex, (PlayerIndex)ControllingPlayer);
                 }
-                else if (input.ht((PlayerIndex)ControllingPlayer))
+                else if (input.IsBackPressed((PlayerIndex)ControllingPlayer))
                 {
                     AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921619251));
                     OnCancel();
@@ -109,7 +109,7 @@ public abstract class MenuScreen : GameScreen
         }
         else
         {
-            if (pg() > 0.9f || pg() < 0.1f)
+            if (TransitionPosition > 0.9f || TransitionPosition < 0.1f)
             {
                 if (input.IsUpPressed())
                 {
@@ -168,8 +168,8 @@ public abstract class MenuScreen : GameScreen
 
         for (Int32 i = 0; i < entries.Count; i++)
         {
-            // No entry is marked selected while bn is false.
-            bool selected = bn() && (i == CurrentIndex);
+            // No entry is marked selected while IsActive is false.
+            bool selected = IsActive && (i == CurrentIndex);
 
             entries[i].Update(this, selected, deltaSeconds);
         }
@@ -180,27 +180,27 @@ public abstract class MenuScreen : GameScreen
         Vector2 position = new Vector2(937, 350);
         if (UseFadeTransition)
         {
-            pi().cn((1 - pg()) * 0.6f, 1);
+            ScreenManager.FadeBackBufferToBlack((1 - TransitionPosition) * 0.6f, 1);
         }
 
-        // Squaring makes the slide ease; at pg 0.5 the offset is 0.25 * 18 = 4.5 pixels.
-        float transitionOffset = (float)Math.Pow(pg(), 2);
+        // Squaring makes the slide ease; at TransitionPosition 0.5 the offset is 0.25 * 18 = 4.5 pixels.
+        float transitionOffset = (float)Math.Pow(TransitionPosition, 2);
 
         float ScaleX = 0.6f;
 
-        if ((ph() == ScreenState.TransitionIn || ph() == ScreenState.TransitionOut) && bm())
+        if ((ScreenState == ScreenState.TransitionIn || ScreenState == ScreenState.TransitionOut) && IsExiting)
         {
             position.Y += transitionOffset * (30 * ScaleX);
         }
-        else if (ph() == ScreenState.TransitionOut && !bm())
+        else if (ScreenState == ScreenState.TransitionOut && !IsExiting)
         {
             position.Y -= transitionOffset * (30 * ScaleX);
         }
-        else if (ph() == ScreenState.TransitionIn && pk())
+        else if (ScreenState == ScreenState.TransitionIn && IsPopup)
         {
             position.Y += transitionOffset * (30 * ScaleX);
         }
-        else if (ph() == ScreenState.TransitionIn)
+        else if (ScreenState == ScreenState.TransitionIn)
         {
             position.Y -= transitionOffset * (30 * ScaleX);
         }
@@ -209,7 +209,7 @@ public abstract class MenuScreen : GameScreen
         {
             MenuEntry entry = entries[i];
 
-            bool selected = bn() && (i == CurrentIndex);
+            bool selected = IsActive && (i == CurrentIndex);
 
             entry.Draw(this, position, selected, transitionAlpha);
 

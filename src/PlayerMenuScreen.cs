@@ -17,21 +17,21 @@ internal sealed class PlayerMenuScreen : MenuScreen
 	public PlayerMenuScreen()
 	{
 		UseFadeTransition = true;
-		SetIsPopup(true);
+		IsPopup = true;
 		// -1 means no controlling player; the accepted and confirmed handlers still cast it to
 		// PlayerIndex.
 		ControllingPlayer = -1;
-		SetTransitionOnTime(TimeSpan.FromSeconds(0.5));
-		SetTransitionOffTime(TimeSpan.FromSeconds(0.5));
+		TransitionOnTime = TimeSpan.FromSeconds(0.5);
+		TransitionOffTime = TimeSpan.FromSeconds(0.5);
 	}
 	
 	public PlayerMenuScreen(PlayerIndex playerIndex)
 	{
 		UseFadeTransition = true;
-		SetIsPopup(true);
+		IsPopup = true;
 		ControllingPlayer = (int)playerIndex;
-		SetTransitionOnTime(TimeSpan.FromSeconds(0.5));
-		SetTransitionOffTime(TimeSpan.FromSeconds(0.5));
+		TransitionOnTime = TimeSpan.FromSeconds(0.5);
+		TransitionOffTime = TimeSpan.FromSeconds(0.5);
 	}
 	
 	public void SubscribeAccepted(EventHandler<PlayerIndexEventArgs> eventHandler)
@@ -133,7 +133,7 @@ internal sealed class PlayerMenuScreen : MenuScreen
 	{
 		var messageBox = new MessageBoxScreen(ResourceStrings.GetString(-921619160), ResourceStrings.GetString(-921619178), ControllingPlayer);
 		messageBox.SubscribeAccepted(OnConfirmed);
-		GetScreenManager().AddScreen(messageBox);
+		ScreenManager.AddScreen(messageBox);
 		// This screen closes right away; OnConfirmed is still reached through the message box
 		// subscription after it has exited.
 		ExitScreen();
@@ -164,7 +164,7 @@ internal sealed class PlayerMenuScreen : MenuScreen
 		{
 			// Squaring the transition position eases the 30 pixel slide, e.g. halfway (0.5) gives
 			// a 7.5 pixel offset.
-			var transition = (float)Math.Pow(GetTransitionPosition(), 2.0);
+			var transition = (float)Math.Pow(TransitionPosition, 2.0);
 			var maxSize = 350f;
 			// Fits the longer side into 350 pixels, e.g. a 700x500 board is drawn at 0.5.
 			var scale = maxSize / (float)Math.Max(PuzzleScreen.BoardTexture.Width, PuzzleScreen.BoardTexture.Height);
@@ -174,8 +174,8 @@ internal sealed class PlayerMenuScreen : MenuScreen
 			{
 				rotation = MathHelper.PiOver2;
 			}
-			DrawingManager.DrawOnHudLayer(GetScreenManager().FrameTexture, new Vector2(400f, (float)GameManager.ScreenSize.Y * 0.5f + 30f * transition), null, Color.White * GetTransitionAlpha(), 0f, new Vector2((float)GetScreenManager().FrameTexture.Width * 0.5f, (float)GetScreenManager().FrameTexture.Height * 0.5f), 1f, SpriteEffects.None, 0f, 1);
-			DrawingManager.DrawOnHudLayer(PuzzleScreen.BoardTexture, new Vector2(400f, (float)GameManager.ScreenSize.Y * 0.5f + 30f * transition), null, Color.White * GetTransitionAlpha(), rotation, new Vector2((float)PuzzleScreen.BoardTexture.Width * 0.5f, (float)PuzzleScreen.BoardTexture.Height * 0.5f), scale, SpriteEffects.None, 0f, 1);
+			DrawingManager.DrawOnHudLayer(ScreenManager.FrameTexture, new Vector2(400f, (float)GameManager.ScreenSize.Y * 0.5f + 30f * transition), null, Color.White * TransitionAlpha, 0f, new Vector2((float)ScreenManager.FrameTexture.Width * 0.5f, (float)ScreenManager.FrameTexture.Height * 0.5f), 1f, SpriteEffects.None, 0f, 1);
+			DrawingManager.DrawOnHudLayer(PuzzleScreen.BoardTexture, new Vector2(400f, (float)GameManager.ScreenSize.Y * 0.5f + 30f * transition), null, Color.White * TransitionAlpha, rotation, new Vector2((float)PuzzleScreen.BoardTexture.Width * 0.5f, (float)PuzzleScreen.BoardTexture.Height * 0.5f), scale, SpriteEffects.None, 0f, 1);
 		}
 	}
 }

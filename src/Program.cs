@@ -4,6 +4,7 @@ internal static class Program
 	{
 		using (var game = new MainGame())
 		{
+			game.Components.Add(new VirtualGamePad(game));
 			game.Run();
 		}
 	}

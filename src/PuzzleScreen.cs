@@ -85,8 +85,8 @@ internal sealed class PuzzleScreen : GameScreen
         MainCamera.Position = MainCamera.ScreenCenter;
         DrawingManager.Cameras[0] = MainCamera;
 
-        ShowSolving(TimeSpan.FromSeconds(0.5));
-        HideSolved(TimeSpan.FromSeconds(0.5));
+        TransitionOnTime = TimeSpan.FromSeconds(0.5);
+        TransitionOffTime = TimeSpan.FromSeconds(0.5);
 
     }
 

@@ -52,9 +52,9 @@ sealed class PuzzleScreen2
                     {
                         // A negative cell value means an empty cell; any value of zero or more is
                         // a tile index.
-                        if (PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[i][j] >= 0)
+                        if (PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[i][j] >= 0)
                         {
-                            alreadyPutawayComponents.Add(PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[i][j]);
+                            alreadyPutawayComponents.Add(PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[i][j]);
                         }
                     }
                 }
@@ -168,11 +168,11 @@ sealed class PuzzleScreen2
                         // Second press of A: swap the piece under the moving cursor
                         // (PreviousPosition) with the piece at the marked cell (Position). Nothing
                         // is swapped if the moving cursor is on an empty cell.
-                        int idx = PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.PreviousPosition.X][player.PreviousPosition.Y];
+                        int idx = PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y];
                         if (idx >= 0)
                         {
-                            PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.PreviousPosition.X][player.PreviousPosition.Y] = PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.Position.X][player.Position.Y];
-                            PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.Position.X][player.Position.Y] = idx;
+                            PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y] = PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.Position.X][player.Position.Y];
+                            PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.Position.X][player.Position.Y] = idx;
                         }
                         player.IsActive = false;
                     }
@@ -200,7 +200,7 @@ sealed class PuzzleScreen2
                 {
                     // This indexes PuzzleTiles with the raw cell value, so the cell under the
                     // cursor is expected to hold a tile index (zero or more).
-                    TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.PreviousPosition.X][player.PreviousPosition.Y]];
+                    TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y]];
                     transformableImageComponent.Rotation(transformableImageComponent.Rotation() - (float)(Math.PI * 0.50));
                     // Wraps the rotation so it stays within [-pi, pi]. The 0.10 slack absorbs
                     // float drift after repeated quarter turns, e.g. -pi/2 - pi/2 is about
@@ -213,7 +213,7 @@ sealed class PuzzleScreen2
                 }
                 else if (input.WasButtonPressed(Buttons.RightShoulder, player.Player))
                 {
-                    TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.PreviousPosition.X][player.PreviousPosition.Y]];
+                    TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y]];
                     transformableImageComponent.Rotation(transformableImageComponent.Rotation() + (float)(Math.PI * 0.50));
                     // Mirror of the left wrap: a value that reaches about +pi is stored as -pi.
                     if (transformableImageComponent.Rotation() >= (float)Math.PI - 0.10f)
@@ -264,15 +264,15 @@ sealed class PuzzleScreen2
                 // goes to the end of the tray first, and that is a true swap.
                 if (selectedIndex >= 0 && selectedIndex < pendingPieces.Count())
                 {
-                    int swapIndex = PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.PreviousPosition.X][player.PreviousPosition.Y];
+                    int swapIndex = PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y];
                     if (swapIndex >= 0)
                     {
                         // Returned before RemoveAt, so selectedIndex still points at the chosen
                         // piece because the new one is appended after it.
                         pendingPieces.Add(swapIndex);
-                        PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.PreviousPosition.X][player.PreviousPosition.Y] = -1;
+                        PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y] = -1;
                     }
-                    PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.PreviousPosition.X][player.PreviousPosition.Y] = pendingPieces[selectedIndex];
+                    PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y] = pendingPieces[selectedIndex];
                     pendingPieces.RemoveAt(selectedIndex);
                     if (swapIndex >= 0)
                     {
@@ -304,11 +304,11 @@ sealed class PuzzleScreen2
             {
                 // X lifts the cursor piece back into the tray and selects it; with a single piece
                 // the index is 0 either way.
-                int idx = PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.PreviousPosition.X][player.PreviousPosition.Y];
+                int idx = PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y];
                 if (idx >= 0)
                 {
                     pendingPieces.Add(idx);
-                    PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.PreviousPosition.X][player.PreviousPosition.Y] = -1;
+                    PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y] = -1;
                 }
                 selectedIndex = pendingPieces.Count - 1;
                 if (pendingPieces.Count == 1)
@@ -321,11 +321,11 @@ sealed class PuzzleScreen2
             {
                 // B lifts the piece like X but keeps the current selection, except that it moves
                 // from -1 to 0 once the tray stops being empty.
-                int idx = PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.PreviousPosition.X][player.PreviousPosition.Y];
+                int idx = PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y];
                 if (idx >= 0)
                 {
                     pendingPieces.Add(idx);
-                    PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.PreviousPosition.X][player.PreviousPosition.Y] = -1;
+                    PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y] = -1;
                 }
                 if (pendingPieces.Count == 1)
                 {
@@ -422,7 +422,7 @@ sealed class PuzzleScreen2
     /// </summary>
     public bool IsPieceAligned(int xIndex, int yIndex)
     {
-        int componentIndex = PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[xIndex][yIndex];
+        int componentIndex = PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[xIndex][yIndex];
         if (componentIndex < 0)
         {
             return false;
@@ -491,7 +491,7 @@ sealed class PuzzleScreen2
                 // it would replace set off by half a tile.
                 if (pendingPieces.Count > selectedIndex && selectedIndex >= 0)
                 {
-                    int idx = PuzzleScreen.CurrentPuzzle.SavedPuzzle.hy[player.PreviousPosition.X][player.PreviousPosition.Y];
+                    int idx = PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y];
                     if (idx >= 0)
                     {
                         PuzzleScreen.PuzzleTiles[idx].Draw(new Microsoft.Xna.Framework.Vector2(player.PreviousPosition.X * GameManager.DefaultTileSize.X + GameManager.DefaultTileSize.X * 0.50f, player.PreviousPosition.Y * GameManager.DefaultTileSize.Y - GameManager.DefaultTileSize.Y * 0.50f + liftCount), 0.7f, 1f * fadeCount, 8, false);

@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Input;
 using FloodedRenderEngine.Drawing;
 
 /// <summary>
-/// Grid of puzzles where each puzzle opens only once the one before it has a nonzero hx, unless
+/// Grid of puzzles where each puzzle opens only once the one before it has a nonzero TimeTicks, unless
 /// every puzzle is unlocked.
 /// </summary>
 sealed class PuzzleSelectScreen : GameScreen
@@ -36,15 +36,15 @@ sealed class PuzzleSelectScreen : GameScreen
         scrollRow = 0;
         selectedIndex = 0;
 
-        bl(TimeSpan.FromSeconds(0.5));
-        bk(TimeSpan.FromSeconds(0.5));
+        TransitionOffTime = TimeSpan.FromSeconds(0.5);
+        TransitionOnTime = TimeSpan.FromSeconds(0.5);
     }
 
     public override void LoadContent()
     {
-        // With GameConfig.cm false no textures load and base.LoadContent is never reached from
+        // With GameConfig.IsLoadComplete false no textures load and base.LoadContent is never reached from
         // here.
-        if (!GameConfig.cm)
+        if (!GameConfig.IsLoadComplete)
         {
             return;
         }
@@ -69,31 +69,31 @@ sealed class PuzzleSelectScreen : GameScreen
 
     public override void HandleInput(InputManager input)
     {
-        if (input.ht(GameManager.ActivePlayer))
+        if (input.IsBackPressed(GameManager.ActivePlayer))
         {
             AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921619251));
             ExitScreen();
         }
-        else if (input.hs(GameManager.ActivePlayer))
+        else if (input.IsConfirmPressed(GameManager.ActivePlayer))
         {
             {
                 if (selectedIndex < GameManager.PuzzleList.PuzzleItems.Count)
                 {
                     AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921619237));
 
-                    // The first puzzle is always open; any other needs the previous puzzle's hx to
+                    // The first puzzle is always open; any other needs the previous puzzle's TimeTicks to
                     // be nonzero, the same rule Draw uses for the lock icon.
-                    if (selectedIndex <= 0 || allPuzzlesUnlocked || GameManager.PuzzleList.PuzzleItems[selectedIndex - 1].SavedPuzzle.hx != 0)
+                    if (selectedIndex <= 0 || allPuzzlesUnlocked || GameManager.PuzzleList.PuzzleItems[selectedIndex - 1].SavedPuzzle.TimeTicks != 0)
                     {
-                        // In trial mode only indices 0 to 3 can be played; higher ones call co
+                        // In trial mode only indices 0 to 3 can be played; higher ones call ShowPurchaseScreen
                         // instead of opening the puzzle.
                         if (GameManager.IsTrialMode && selectedIndex >= 4)
                         {
-                            pi().co();
+                            ScreenManager.ShowPurchaseScreen();
                         }
                         else
                         {
-                            pi().cn(new PuzzleScreen(GameManager.PuzzleList.PuzzleItems[selectedIndex]));
+                            ScreenManager.AddScreen(new PuzzleScreen(GameManager.PuzzleList.PuzzleItems[selectedIndex]));
                         }
                     }
                 }
@@ -148,8 +148,8 @@ sealed class PuzzleSelectScreen : GameScreen
 
     public override void Draw(float transitionAlpha)
     {
-        // Skip drawing until az is set.
-        if (!az)
+        // Skip drawing until IsContentLoaded is set.
+        if (!IsContentLoaded)
         {
             return;
         }
@@ -169,37 +169,37 @@ sealed class PuzzleSelectScreen : GameScreen
                     230f + (168f * ((i - (scrollRow * columns)) % columns)) - 6.25f,
                     140 + (168 * ((i - (scrollRow * columns)) / columns)) - 6.25f);
 
-                DrawingManager.DrawOnHudLayer(new DrawRequest(slotTexture, pos, new Vector2(0.5f), true, true, 0.0f, Vector2.One, Color.White * pj()), 1, DrawingBlendingType.AlphaBlend);
+                DrawingManager.DrawOnHudLayer(new DrawRequest(slotTexture, pos, new Vector2(0.5f), true, true, 0.0f, Vector2.One, Color.White * TransitionAlpha), 1, DrawingBlendingType.AlphaBlend);
                 if(i == selectedIndex)
                 {
-                 DrawingManager.DrawOnHudLayer(new DrawRequest(highlightTexture, pos, new Vector2(0.5f), true, true, 0.0f, new Vector2(0.65f), Color.White * pj()), 1, DrawingBlendingType.AlphaBlend);
+                 DrawingManager.DrawOnHudLayer(new DrawRequest(highlightTexture, pos, new Vector2(0.5f), true, true, 0.0f, new Vector2(0.65f), Color.White * TransitionAlpha), 1, DrawingBlendingType.AlphaBlend);
                 }
 
-                DrawingManager.DrawOnHudLayer(new DrawRequest(GameManager.PuzzleList.PuzzleItems[i].ThumbTexture, pos, new Vector2(0.5f), true, true, 0.0f, Vector2.One, Color.White * pj()), 1, DrawingBlendingType.AlphaBlend);
+                DrawingManager.DrawOnHudLayer(new DrawRequest(GameManager.PuzzleList.PuzzleItems[i].ThumbTexture, pos, new Vector2(0.5f), true, true, 0.0f, Vector2.One, Color.White * TransitionAlpha), 1, DrawingBlendingType.AlphaBlend);
                 // Lock test mirrors the select rule in HandleInput; keep the two in step.
-                if (i > 0 && GameManager.PuzzleList.PuzzleItems[i - 1].SavedPuzzle.hx == 0 && !allPuzzlesUnlocked)
+                if (i > 0 && GameManager.PuzzleList.PuzzleItems[i - 1].SavedPuzzle.TimeTicks == 0 && !allPuzzlesUnlocked)
                 {
-                    DrawingManager.DrawOnHudLayer(new DrawRequest(lockTexture, pos, new Vector2(0.5f), true, true, 0.0f, Vector2.One, Color.White * pj()), 1, DrawingBlendingType.AlphaBlend);
+                    DrawingManager.DrawOnHudLayer(new DrawRequest(lockTexture, pos, new Vector2(0.5f), true, true, 0.0f, Vector2.One, Color.White * TransitionAlpha), 1, DrawingBlendingType.AlphaBlend);
                 }
                 else
                 {
-                    DrawingManager.DrawOnHudLayer(new DrawRequest(frameTexture, pos, new Vector2(0.5f), true, true, 0.0f, Vector2.One, Color.White * pj()), 1, DrawingBlendingType.AlphaBlend);
+                    DrawingManager.DrawOnHudLayer(new DrawRequest(frameTexture, pos, new Vector2(0.5f), true, true, 0.0f, Vector2.One, Color.White * TransitionAlpha), 1, DrawingBlendingType.AlphaBlend);
 
-                    // Items with a positive hx show ib centred under the slot; others show ic
-                    // right-aligned 60 pixels to the right.
-                    if (GameManager.PuzzleList.PuzzleItems[i].SavedPuzzle.hx > 0)
+                    // Items with a positive TimeTicks show TimeText centred under the slot; others show
+                    // ScoreText right-aligned 60 pixels to the right.
+                    if (GameManager.PuzzleList.PuzzleItems[i].SavedPuzzle.TimeTicks > 0)
                     {
                         {
-                            string str = GameManager.PuzzleList.PuzzleItems[i].SavedPuzzle.ib;
-                            Vector2 strSize = pi().pq().MeasureString(str);
-                            DrawingManager.DrawOnHudLayer(new DrawRequest(pi().pq(), str, pos + new Vector2(0f, 54f), strSize * 0.5f, false, true, 0.0f, new Vector2(0.6f), Color.Black * pj()), 1, DrawingBlendingType.AlphaBlend);
+                            string str = GameManager.PuzzleList.PuzzleItems[i].SavedPuzzle.TimeText;
+                            Vector2 strSize = ScreenManager.Font.MeasureString(str);
+                            DrawingManager.DrawOnHudLayer(new DrawRequest(ScreenManager.Font, str, pos + new Vector2(0f, 54f), strSize * 0.5f, false, true, 0.0f, new Vector2(0.6f), Color.Black * TransitionAlpha), 1, DrawingBlendingType.AlphaBlend);
                         }
                     }
                     else
                     {
-                        string str = GameManager.PuzzleList.PuzzleItems[i].SavedPuzzle.ic;
-                        Vector2 strSize = pi().pq().MeasureString(str);
-                        DrawingManager.DrawOnHudLayer(new DrawRequest(pi().pq(), str, pos + new Vector2(60f, 54f), strSize * new Vector2(1f, 0.5f), false, true, 0.0f, new Vector2(0.6f), Color.Black * pj()), 1, DrawingBlendingType.AlphaBlend);
+                        string str = GameManager.PuzzleList.PuzzleItems[i].SavedPuzzle.ScoreText;
+                        Vector2 strSize = ScreenManager.Font.MeasureString(str);
+                        DrawingManager.DrawOnHudLayer(new DrawRequest(ScreenManager.Font, str, pos + new Vector2(60f, 54f), strSize * new Vector2(1f, 0.5f), false, true, 0.0f, new Vector2(0.6f), Color.Black * TransitionAlpha), 1, DrawingBlendingType.AlphaBlend);
                     }
                 }
             }
@@ -207,23 +207,23 @@ sealed class PuzzleSelectScreen : GameScreen
 
         if (scrollRow > 0)
         {
-            DrawingManager.DrawOnLayer(new DrawRequest(arrowTexture, new Vector2(1150f, 100f), true, null, 0.0f, Vector2.One, new Vector2(0.5f), true, Color.White * pj(), false, false, null), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+            DrawingManager.DrawOnLayer(new DrawRequest(arrowTexture, new Vector2(1150f, 100f), true, null, 0.0f, Vector2.One, new Vector2(0.5f), true, Color.White * TransitionAlpha, false, false, null), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
         }
 
         // Down arrow shows while rows remain below the window; 20 items in 6 columns make 4 rows,
         // so it shows only at scrollRow 0.
         if (scrollRow < Math.Ceiling((double)GameManager.PuzzleList.PuzzleItems.Count / columns) - visibleRows)
         {
-            DrawingManager.DrawOnLayer(new DrawRequest(arrowTexture, new Vector2(1150f, 600f), true, null, 0.0f, Vector2.One, new Vector2(0.5f), true, Color.White * pj(), false, true, null), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+            DrawingManager.DrawOnLayer(new DrawRequest(arrowTexture, new Vector2(1150f, 600f), true, null, 0.0f, Vector2.One, new Vector2(0.5f), true, Color.White * TransitionAlpha, false, true, null), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
         }
 
         Vector2 strPos = new Vector2(150, GameManager.ScreenSize.Y - 100);
-        DrawingManager.DrawOnHudLayer(pi().cc, strPos, null, Color.White * pj(), 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
+        DrawingManager.DrawOnHudLayer(ScreenManager.ButtonBTexture, strPos, null, Color.White * TransitionAlpha, 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
 
         string on = ResourceStrings.GetString(-921619137);
-        strPos.X += (pi().cc.Width * 1.0f) + 10;
+        strPos.X += (ScreenManager.ButtonBTexture.Width * 1.0f) + 10;
         strPos.Y = strPos.Y + 5;
-        DrawingManager.DrawOnHudLayer(pi().pq(), on, strPos, Color.Black * pj(), 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
+        DrawingManager.DrawOnHudLayer(ScreenManager.Font, on, strPos, Color.Black * TransitionAlpha, 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
 
         // Dim the select prompt while the highlighted puzzle is still locked
         strPos = new Vector2(490, GameManager.ScreenSize.Y - 100);
@@ -231,16 +231,16 @@ sealed class PuzzleSelectScreen : GameScreen
         float alpha = 1f;
         // Same lock rule as HandleInput, so the prompt dims exactly when selecting would do
         // nothing.
-        if (selectedIndex > 0 && !allPuzzlesUnlocked && GameManager.PuzzleList.PuzzleItems[selectedIndex - 1].SavedPuzzle.hx == 0)
+        if (selectedIndex > 0 && !allPuzzlesUnlocked && GameManager.PuzzleList.PuzzleItems[selectedIndex - 1].SavedPuzzle.TimeTicks == 0)
         {
             alpha = 0.5f;
         }
-        DrawingManager.DrawOnHudLayer(pi().cb, strPos, null, Color.White * pj() * alpha, 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
+        DrawingManager.DrawOnHudLayer(ScreenManager.ButtonATexture, strPos, null, Color.White * TransitionAlpha * alpha, 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
 
         on = ResourceStrings.GetString(-921618788);
-        strPos.X += (pi().cb.Width * 1.0f) + 10;
+        strPos.X += (ScreenManager.ButtonATexture.Width * 1.0f) + 10;
         strPos.Y = strPos.Y + 5;
-        DrawingManager.DrawOnHudLayer(pi().pq(), on, strPos, Color.Black * pj() * alpha, 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
+        DrawingManager.DrawOnHudLayer(ScreenManager.Font, on, strPos, Color.Black * TransitionAlpha * alpha, 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
 
         base.Draw(transitionAlpha);
     }
@@ -252,12 +252,12 @@ sealed class PuzzleSelectScreen : GameScreen
 
     void ThreadTask()
     {
-        backdropTexture = pi().po().Load<Texture2D>(ResourceStrings.GetString(-921619050));
-        arrowTexture = pi().po().Load<Texture2D>(ResourceStrings.GetString(-921618953));
-        slotTexture = pi().po().Load<Texture2D>(ResourceStrings.GetString(-921618805));
-        frameTexture = pi().po().Load<Texture2D>(ResourceStrings.GetString(-921618706));
-        highlightTexture = pi().po().Load<Texture2D>(ResourceStrings.GetString(-921619134));
-        lockTexture = pi().po().Load<Texture2D>(ResourceStrings.GetString(-921618748));
+        backdropTexture = ScreenManager.Content.Load<Texture2D>(ResourceStrings.GetString(-921619050));
+        arrowTexture = ScreenManager.Content.Load<Texture2D>(ResourceStrings.GetString(-921618953));
+        slotTexture = ScreenManager.Content.Load<Texture2D>(ResourceStrings.GetString(-921618805));
+        frameTexture = ScreenManager.Content.Load<Texture2D>(ResourceStrings.GetString(-921618706));
+        highlightTexture = ScreenManager.Content.Load<Texture2D>(ResourceStrings.GetString(-921619134));
+        lockTexture = ScreenManager.Content.Load<Texture2D>(ResourceStrings.GetString(-921618748));
 
         // Runs on the load thread, so base.LoadContent executes off the main thread.
         LoadContentAfter();

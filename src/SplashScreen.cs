@@ -20,10 +20,10 @@ sealed class SplashScreen : GameScreen
     // CONSTRUCTOR
     public SplashScreen()
     {
-       SetTransitionInTimes(TimeSpan.FromSeconds(.1));
-       SetTransitionOutTimes(TimeSpan.FromSeconds(.1));
+       TransitionOnTime = TimeSpan.FromSeconds(.1);
+       TransitionOffTime = TimeSpan.FromSeconds(.1);
 
-       SetTransitionInIsActive(true);
+       IsPopup = true;
 
        displayTimeSecondsRemaining = 2.0f;
        alpha = 0.0f;
@@ -65,7 +65,7 @@ sealed class SplashScreen : GameScreen
                 alpha = 0.0f;
                 // Stops the next screen from being added twice while this screen is still
                 // transitioning out.
-                if (!IsExiting())
+                if (!IsExiting)
                 {
                     LoadNextScreen();
                 }
@@ -145,7 +145,7 @@ sealed class SplashScreen : GameScreen
 
     private void LoadNextScreen()
     {
-        GetScreenManager().AddScreen(new StorageSelectScreen());
+        ScreenManager.AddScreen(new StorageSelectScreen());
 
         ExitScreen();
     }
@@ -158,7 +158,7 @@ sealed class SplashScreen : GameScreen
     private void LoadingThreadFunction()
     {
 
-        ContentManager content = GetScreenManager().GetContent();
+        ContentManager content = ScreenManager.Content;
         splashTexture = content.Load<Texture2D>("Screens/Backgrounds/splashlogo");
         LoadLogoContentFinished();
     }

@@ -46,15 +46,15 @@ internal sealed class StorageSelectScreen : GameScreen
 	
 	public StorageSelectScreen()
 	{
-		this.SetTransitionOffTime(TimeSpan.FromSeconds(1.0));
-		this.SetTransitionOnTime(TimeSpan.FromSeconds(1.0));
+		this.TransitionOffTime = TimeSpan.FromSeconds(1.0);
+		this.TransitionOnTime = TimeSpan.FromSeconds(1.0);
 		exitDelay = 2f;
 		fadeIn = 0f;
 		waitingForStorage = true;
 		exitRequested = false;
 		center = new Vector2((float)GameManager.ScreenSize.X * 0.5f, (float)GameManager.ScreenSize.Y * 0.5f);
 		screenBounds = new Rectangle(0, 0, GameManager.ScreenSize.X, GameManager.ScreenSize.Y);
-		this.SetIsPopup(true);
+		this.IsPopup = true;
 	}
 	
 	public override void LoadContent()
@@ -85,7 +85,7 @@ internal sealed class StorageSelectScreen : GameScreen
 			exitDelay -= elapsed;
 			// After a device is chosen the menu opens once the two second delay runs out;
 			// exitRequested stops it opening twice.
-			if (exitDelay < 0.0f && !this.IsExiting() && !exitRequested)
+			if (exitDelay < 0.0f && !this.IsExiting && !exitRequested)
 			{
 				OpenMainMenu();
 			}
@@ -149,7 +149,7 @@ internal sealed class StorageSelectScreen : GameScreen
 	
 	public override void Draw(float elapsed)
 	{
-		if ((int)this.GetScreenState() == 0)
+		if ((int)this.ScreenState == 0)
 		{
 			DrawingManager.DrawFilledRectangle(1, Vector2.Zero, new Vector2(GameManager.ScreenSize.X, GameManager.ScreenSize.Y), new Color(1f, 1f, 1f), true, (DrawingBlendingType)2);
 		}
@@ -161,23 +161,23 @@ internal sealed class StorageSelectScreen : GameScreen
 		else
 		{
 			// Once storage is chosen the logo fades with the outgoing transition, clamped to 0..1.
-			scale = MathHelper.Clamp(fadeIn * (1f - GetTransitionPosition()), 0f, 1f);
+			scale = MathHelper.Clamp(fadeIn * (1f - TransitionPosition), 0f, 1f);
 		}
-		DrawingManager.DrawFilledRectangle(1, new Rectangle(0, 0, GameManager.ScreenSize.X, GameManager.ScreenSize.Y), new Color(45, 79, 127) * this.GetTransitionAlpha(), true, (DrawingBlendingType)2);
-		DrawingManager.DrawOnLayer(new DrawRequest(GetScreenManager().SpinnerTexture, new Vector2(937f, 211f), new Vector2(0.5f), true, true, MainGame.AnimationTime, Vector2.One, Color.White * this.GetTransitionAlpha()), 1, (DrawingBlendingType)2);
-		DrawingManager.DrawOnLayer(new DrawRequest(GetScreenManager().BadgeTexture, new Vector2(936f, 441f), new Vector2(0.5f), true, true, 0f, Vector2.One, Color.White * this.GetTransitionAlpha()), 1, (DrawingBlendingType)2);
+		DrawingManager.DrawFilledRectangle(1, new Rectangle(0, 0, GameManager.ScreenSize.X, GameManager.ScreenSize.Y), new Color(45, 79, 127) * this.TransitionAlpha, true, (DrawingBlendingType)2);
+		DrawingManager.DrawOnLayer(new DrawRequest(ScreenManager.SpinnerTexture, new Vector2(937f, 211f), new Vector2(0.5f), true, true, MainGame.AnimationTime, Vector2.One, Color.White * this.TransitionAlpha), 1, (DrawingBlendingType)2);
+		DrawingManager.DrawOnLayer(new DrawRequest(ScreenManager.EmblemTexture, new Vector2(936f, 441f), new Vector2(0.5f), true, true, 0f, Vector2.One, Color.White * this.TransitionAlpha), 1, (DrawingBlendingType)2);
 		var tint = new Color(1f, 1f, 1f) * scale;
 		DrawingManager.DrawOnHudLayer(logoTexture, center, null, tint, 0f, new Vector2((float)(int)((float)logoTexture.Width * 0.5f), (float)(int)((float)logoTexture.Height * 0.5f)), GameManager.ScaleFactor, SpriteEffects.None, 0f, 1);
 		if (!selectingDevice && !exitRequested && (GameManager.IsLoaded || GameManager.IsDebugMode))
 		{
 			DrawingManager.DrawOnHudLayer(promptTexture, new Vector2((float)GameManager.ScreenSize.X - (250f + (float)promptTexture.Width) * GameManager.ScaleFactor, (float)GameManager.ScreenSize.Y - (100f + (float)promptTexture.Height) * GameManager.ScaleFactor), null, tint, 0f, Vector2.Zero, GameManager.ScaleFactor, SpriteEffects.None, 0f, 1);
-			DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), ResourceStrings.GetString(-921618550), new Vector2((float)GameManager.ScreenSize.X - (200f + (float)promptTexture.Width) * GameManager.ScaleFactor, (float)GameManager.ScreenSize.Y - (95f + (float)promptTexture.Height) * GameManager.ScaleFactor), new Color(0f, 0f, 0f) * (1f - GetTransitionPosition()), 0f, Vector2.Zero, GameManager.ScaleFactor * 0.7f, SpriteEffects.None, 0f, 1);
+			DrawingManager.DrawOnHudLayer(ScreenManager.Font, ResourceStrings.GetString(-921618550), new Vector2((float)GameManager.ScreenSize.X - (200f + (float)promptTexture.Width) * GameManager.ScaleFactor, (float)GameManager.ScreenSize.Y - (95f + (float)promptTexture.Height) * GameManager.ScaleFactor), new Color(0f, 0f, 0f) * (1f - TransitionPosition), 0f, Vector2.Zero, GameManager.ScaleFactor * 0.7f, SpriteEffects.None, 0f, 1);
 		}
 		if (selectingDevice || exitRequested)
 		{
 			promptShown = true;
 			var text = ResourceStrings.GetString(-921620419);
-			DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), text, new Vector2((float)GameManager.ScreenSize.X * 0.5f, (float)GameManager.ScreenSize.Y - 220f * GameManager.ScaleFactor), new Color(0f, 0f, 0f) * (1f - GetTransitionPosition()) * 0.3f, 0f, GetScreenManager().GetFont().MeasureString(text) * 0.5f, GameManager.ScaleFactor * 0.6f, SpriteEffects.None, 0f, 1);
+			DrawingManager.DrawOnHudLayer(ScreenManager.Font, text, new Vector2((float)GameManager.ScreenSize.X * 0.5f, (float)GameManager.ScreenSize.Y - 220f * GameManager.ScaleFactor), new Color(0f, 0f, 0f) * (1f - TransitionPosition) * 0.3f, 0f, ScreenManager.Font.MeasureString(text) * 0.5f, GameManager.ScaleFactor * 0.6f, SpriteEffects.None, 0f, 1);
 		}
 	}
 	
@@ -194,7 +194,7 @@ internal sealed class StorageSelectScreen : GameScreen
 				// The active player, save setup and audio globals are set before waitingForStorage
 				// is cleared, which is what starts the exit timer in Update.
 				GameManager.ActivePlayer = (PlayerIndex)controllingPlayer;
-				GameManager.Instance.Setup(GetScreenManager().GetContent(), storageDevice);
+				GameManager.Instance.Setup(ScreenManager.Content, storageDevice);
 				AudioManager.SetGlobalVariables();
 				waitingForStorage = false;
 				return;
@@ -206,11 +206,11 @@ internal sealed class StorageSelectScreen : GameScreen
 	
 	private void OpenMainMenu()
 	{
-		GetScreenManager().AddScreen(new BackgroundScreen());
+		ScreenManager.AddScreen(new BackgroundScreen());
 		// The background is added inactive; PlayerMenuScreen also switches it off when a puzzle is
 		// accepted.
 		BackgroundScreen.IsActive = false;
-		GetScreenManager().PushScreen(new MainMenuScreen());
+		ScreenManager.AddScreen(new MainMenuScreen());
 		_ = GameManager.HasSaveFile;
 		exitRequested = true;
 	}
@@ -222,7 +222,7 @@ internal sealed class StorageSelectScreen : GameScreen
 	
 	private void LoadTextures()
 	{
-		var contentManager = GetScreenManager().GetContent();
+		var contentManager = ScreenManager.Content;
 		logoTexture = contentManager.Load<Texture2D>(ResourceStrings.GetString(-921618437));
 		promptTexture = contentManager.Load<Texture2D>(ResourceStrings.GetString(-921620333));
 		CompleteLoading();
