@@ -81,15 +81,15 @@ public sealed class MessageBoxScreen : GameScreen
 
         if (includeUsageText)
         {
-            Vector2 position = center + new Vector2(-150f, 120f);
+            Vector2 position = center + new Vector2(-190f, 120f);
             DrawPrompt(ScreenManager.ButtonATexture, ResourceStrings.GetString(-921618788), position, font, textColor);
-            DrawPrompt(ScreenManager.ButtonBTexture, ResourceStrings.GetString(-921619137), position + new Vector2(170f, 0f), font, textColor);
+            DrawPrompt(ScreenManager.ButtonBTexture, ResourceStrings.GetString(-921619137), position + new Vector2(195f, 0f), font, textColor);
         }
     }
 
     private void DrawPrompt(Texture2D button, string text, Vector2 position, SpriteFont font, Color textColor)
     {
         DrawingManager.DrawOnHudLayer(button, position, null, Color.White * TransitionAlpha, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f, 1);
-        DrawingManager.DrawOnHudLayer(font, text, position + new Vector2(button.Width + 10f, 5f), textColor, 0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0f, 1);
+        DrawingManager.DrawOnHudLayer(font, text, position + new Vector2(button.Width + 10f, 5f), textColor, 0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0f, 1);
     }
 }

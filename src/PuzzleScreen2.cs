@@ -202,12 +202,12 @@ sealed class PuzzleScreen2
                     // cursor is expected to hold a tile index (zero or more).
                     TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y]];
                     transformableImageComponent.Rotation(transformableImageComponent.Rotation() - (float)(Math.PI * 0.50));
-                    // Wraps the rotation so it stays within [-pi, pi]. The 0.10 slack absorbs
+                    // Wraps the rotation a full turn so it stays within [-pi, pi]. The 0.10 slack absorbs
                     // float drift after repeated quarter turns, e.g. -pi/2 - pi/2 is about
                     // -3.1416, which is snapped to +pi.
                     if (transformableImageComponent.Rotation() <= -((float)Math.PI - 0.10f))
                     {
-                        transformableImageComponent.Rotation((float)Math.PI);
+                        transformableImageComponent.Rotation(transformableImageComponent.Rotation() + (float)(Math.PI * 2));
                     }
                     AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921618901));
                 }
@@ -215,10 +215,10 @@ sealed class PuzzleScreen2
                 {
                     TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y]];
                     transformableImageComponent.Rotation(transformableImageComponent.Rotation() + (float)(Math.PI * 0.50));
-                    // Mirror of the left wrap: a value that reaches about +pi is stored as -pi.
+                    // Mirror of the left wrap: a value that reaches about +pi or past it turns back a full turn.
                     if (transformableImageComponent.Rotation() >= (float)Math.PI - 0.10f)
                     {
-                        transformableImageComponent.Rotation(-(float)Math.PI);
+                        transformableImageComponent.Rotation(transformableImageComponent.Rotation() - (float)(Math.PI * 2));
                     }
                     AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921618901));
                 }
@@ -341,7 +341,7 @@ sealed class PuzzleScreen2
                     transformableImageComponent.Rotation(transformableImageComponent.Rotation() - (float)(Math.PI * 0.50));
                     if (PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation() <= -((float)Math.PI - 0.10f))
                     {
-                        PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation((float)Math.PI);
+                        PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation(PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation() + (float)(Math.PI * 2));
                     }
                 }
                 AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921618901));
@@ -354,7 +354,7 @@ sealed class PuzzleScreen2
                     transformableImageComponent.Rotation(transformableImageComponent.Rotation() + (float)(Math.PI * 0.50));
                     if (PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation() >= (float)Math.PI - 0.10f)
                     {
-                        PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation(-(float)Math.PI);
+                        PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation(PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation() - (float)(Math.PI * 2));
                     }
                 }
                 AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921618901));
