@@ -73,6 +73,31 @@ public sealed class GameTests
     }
 
     /// <summary>
+    /// The puzzle list and progress load at storage selection.
+    /// </summary>
+    private void EnsureListLoaded()
+    {
+        if (GameManager.PuzzleList == null)
+        {
+            StartAtMainMenu();
+        }
+    }
+
+    /// <summary>
+    /// Gives every puzzle a best time: 0 locks all but the first, any other value unlocks them.
+    /// </summary>
+    private void SetBestTimes(long ticks)
+    {
+        f.Run(() =>
+        {
+            foreach (PuzzleListItem item in Puzzles)
+            {
+                item.SavedPuzzle.TimeTicks = ticks;
+            }
+        });
+    }
+
+    /// <summary>
     /// Removes the top screen once its content has loaded, as its exit transition would.
     /// </summary>
     private void RemoveTop()
@@ -86,10 +111,7 @@ public sealed class GameTests
     /// </summary>
     private PuzzleScreen OpenPuzzle(int index)
     {
-        if (GameManager.PuzzleList == null)
-        {
-            StartAtMainMenu();
-        }
+        EnsureListLoaded();
         SavedPuzzle saved = Puzzles[index].SavedPuzzle;
         saved.InitializeGrid(new Point(saved.Tiles.Length, saved.Tiles[0].Length));
         PuzzleScreen puzzle = f.Show(() => new PuzzleScreen(Puzzles[index]));
@@ -190,13 +212,7 @@ public sealed class GameTests
     public void Job05_PuzzleSelectOpensOnlyUnlockedPuzzles()
     {
         StartAtMainMenu();
-        f.Run(() =>
-        {
-            foreach (PuzzleListItem item in Puzzles)
-            {
-                item.SavedPuzzle.TimeTicks = 0;
-            }
-        });
+        SetBestTimes(0);
         f.Press(Buttons.A);
         f.StepUntil(() => f.Top is PuzzleSelectScreen select && select.IsContentLoaded, 0.1f);
 
@@ -309,10 +325,7 @@ public sealed class GameTests
     [Fact]
     public void Job09_ProgressSavedIsLoadedAtTheNextStart()
     {
-        if (GameManager.PuzzleList == null)
-        {
-            StartAtMainMenu();
-        }
+        EnsureListLoaded();
         f.Run(() =>
         {
             Puzzles[2].SavedPuzzle.TimeTicks = 1234567L;
@@ -393,13 +406,7 @@ public sealed class GameTests
     public void Rules_PuzzleSelectLocksTrialAndScroll()
     {
         StartAtMainMenu();
-        f.Run(() =>
-        {
-            foreach (PuzzleListItem item in Puzzles)
-            {
-                item.SavedPuzzle.TimeTicks = 1;
-            }
-        });
+        SetBestTimes(1);
         var select = f.Show(() => new PuzzleSelectScreen());
         f.Run(() => f.Step(0f));
 
@@ -432,10 +439,7 @@ public sealed class GameTests
     [Fact]
     public void Rules_CatalogueGridsAndLayerSizes()
     {
-        if (GameManager.PuzzleList == null)
-        {
-            StartAtMainMenu();
-        }
+        EnsureListLoaded();
         Assert.Single(Puzzles[0].SavedPuzzle.Tiles);
         Assert.Equal(2, Puzzles[1].SavedPuzzle.Tiles[0].Length);
         // The tall puzzle is two tiles wide and one high in its texture, so its grid is 1 by 2.
@@ -449,10 +453,7 @@ public sealed class GameTests
     [Fact]
     public void Rules_MissingSaveFileClearsHasSaveFile()
     {
-        if (GameManager.PuzzleList == null)
-        {
-            StartAtMainMenu();
-        }
+        EnsureListLoaded();
         f.Run(() =>
         {
             GameManager.Instance.SaveProgress(null);
