@@ -6,7 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 
 /// <summary>
 /// The screen manager: keeps the stack of screens, updates them from the top, gives input to the
-/// top active screen only, and draws every shown screen whose content has loaded.
+/// top active screen only (none while a screen above it is still leaving), and draws every shown
+/// screen whose content has loaded.
 /// </summary>
 public sealed class GameConfig : DrawableGameComponent
 {
@@ -95,6 +96,13 @@ public sealed class GameConfig : DrawableGameComponent
             }
 
             screen.Update(elapsed, otherScreenHasFocus, coveredByOtherScreen);
+
+            // A screen that is leaving takes no input, and the screens below it get none until it
+            // is gone.
+            if (screen.IsExiting && screens.Contains(screen))
+            {
+                otherScreenHasFocus = true;
+            }
 
             if (screen.ScreenState == ScreenState.TransitionIn || screen.ScreenState == ScreenState.Active)
             {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
@@ -35,8 +37,15 @@ public sealed class GameFixture : IDisposable
         }
     }
 
+    [DllImport("libSDL2-2.0.so.0")]
+    private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+
+    [DllImport("libSDL2-2.0.so.0")]
+    private static extern void SDL_JoystickUpdate();
+
     private readonly Thread thread;
     private Driver driver;
+    private VirtualGamePad pad;
 
     public MainGame Game { get; private set; }
     public GameConfig Screens { get; private set; }
@@ -50,7 +59,8 @@ public sealed class GameFixture : IDisposable
         {
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             Game = new MainGame();
-            Game.Components.Add(new VirtualGamePad(Game));
+            pad = new VirtualGamePad(Game);
+            Game.Components.Add(pad);
             driver = new Driver(Game);
             Game.Components.Add(driver);
             ready.Set();
@@ -178,6 +188,24 @@ public sealed class GameFixture : IDisposable
     public void Press(params Buttons[] buttons)
     {
         Press(buttons, new Keys[0]);
+    }
+
+    /// <summary>
+    /// Holds A on the virtual pad for one step and lets it go for the next, so that the screen
+    /// manager reads it from the device and hands it to the screen it chooses.
+    /// </summary>
+    public void PressAOnPad()
+    {
+        var joystick = (IntPtr)typeof(VirtualGamePad).GetField("joystick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pad);
+        Run(() =>
+        {
+            foreach (byte value in new byte[] { 1, 0 })
+            {
+                SDL_JoystickSetVirtualButton(joystick, 0, value);
+                SDL_JoystickUpdate();
+                Step(1f / 60f);
+            }
+        });
     }
 
     public bool WaitForExit()

@@ -392,6 +392,35 @@ public sealed class GameTests
     }
 
     [Fact]
+    public void Rules_ScreenManagerGivesNoInputBelowAScreenThatIsLeaving()
+    {
+        StartAtMainMenu();
+        SetBestTimes(0);
+        f.Press(Buttons.A);
+        f.StepUntil(() => f.Top is PuzzleSelectScreen select && select.IsContentLoaded, 0.1f);
+        f.Press(Buttons.A);
+        var old = (PuzzleScreen)f.Top;
+        f.StepUntil(() => old.IsContentLoaded && old.ScreenState == ScreenState.Active, 0.1f);
+
+        // Return to the list, then A at once and on every frame until a new puzzle has loaded.
+        f.Press(Buttons.Start);
+        f.Press(Buttons.DPadDown);
+        f.Press(Buttons.DPadDown);
+        f.Press(Buttons.A);
+        f.StepUntil(() =>
+        {
+            f.PressAOnPad();
+            return f.Screens.GetScreens().Last() is PuzzleScreen puzzle && puzzle != old && puzzle.IsContentLoaded;
+        }, 0f, 200);
+        f.Run(() => { for (int i = 0; i < 60; i++) f.Step(1f / 60f); });
+
+        Assert.DoesNotContain(old, f.Screens.GetScreens());
+        Assert.Same(Puzzles[0], PuzzleScreen.CurrentPuzzle);
+        Assert.NotNull(PuzzleScreen.BoardTexture);
+        Assert.NotNull(Field<Texture2D>(typeof(PuzzleScreen2), "slotTexture"));
+    }
+
+    [Fact]
     public void Rules_SplashSkipGoesStraightToTheFinalFade()
     {
         f.Show(() => new SplashScreen());
