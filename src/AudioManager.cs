@@ -36,9 +36,11 @@ public sealed class AudioManager : GameComponent
         : base(game)
     {
         // With no audio hardware, audioEngine stays null and the play methods that check it do
-        // nothing.
+        // nothing. MonoGame finds the missing hardware only when its sound system starts, so that
+        // is started first.
         try
         {
+            SoundEffect.Initialize();
             audioEngine = new AudioEngine(filename);
         }
         catch (NoAudioHardwareException)
@@ -85,21 +87,27 @@ public sealed class AudioManager : GameComponent
 
     public static void SetGlobalVariables()
     {
+        if (instance.audioEngine == null)
+        {
+            return;
+        }
         instance.audioEngine.SetGlobalVariable(ResourceStrings.GetString(-921618847), GameManager.MusicVolume);
         instance.audioEngine.SetGlobalVariable(ResourceStrings.GetString(-921618861), GameManager.SoundVolume);
     }
 
     /// <summary>
-    /// Removes the bank entries without disposing them.
+    /// Disposes the category's banks and removes their entries.
     /// </summary>
     public static void UnloadBank(SoundCategory qType)
     {
         if (instance.soundBanks.ContainsKey((int)qType))
         {
+            instance.soundBanks[(int)qType].Dispose();
             instance.soundBanks.Remove((int)qType);
         }
         if (instance.waveBanks.ContainsKey((int)qType))
         {
+            instance.waveBanks[(int)qType].Dispose();
             instance.waveBanks.Remove((int)qType);
         }
     }
@@ -107,12 +115,13 @@ public sealed class AudioManager : GameComponent
     public static void LoadBank(SoundCategory qType)
     {
         // Bank file names are built from a shared prefix, the category name, and an extension for
-        // each bank type. A category that is already loaded is skipped.
-        if (!instance.soundBanks.ContainsKey((int)qType))
+        // each bank type. A category that is already loaded is skipped, and so is every one when
+        // there is no audio engine.
+        if (instance.audioEngine != null && !instance.soundBanks.ContainsKey((int)qType))
         {
             instance.soundBanks.Add((int)qType, new SoundBank(instance.audioEngine, ResourceStrings.GetString(-921618877) + qType.ToString() + ResourceStrings.GetString(-921618762)));
         }
-        if (!instance.waveBanks.ContainsKey((int)qType))
+        if (instance.audioEngine != null && !instance.waveBanks.ContainsKey((int)qType))
         {
             instance.waveBanks.Add((int)qType, new WaveBank(instance.audioEngine, ResourceStrings.GetString(-921618877) + qType.ToString() + ResourceStrings.GetString(-921618781)));
         }
@@ -120,10 +129,10 @@ public sealed class AudioManager : GameComponent
 
     public static Cue GetCue2(SoundCategory qType, string cueName)
     {
-        // The dictionary indexer throws KeyNotFoundException for a category that was never loaded.
+        // A category that was never loaded, or was unloaded, gives no cue.
         if (instance == null || instance.audioEngine == null ||
-            instance.soundBanks[(int)qType] == null ||
-            instance.waveBanks[(int)qType] == null)
+            !instance.soundBanks.ContainsKey((int)qType) ||
+            !instance.waveBanks.ContainsKey((int)qType))
         {
             return null;
         }
@@ -133,8 +142,8 @@ public sealed class AudioManager : GameComponent
     public static void PlaySound(SoundCategory qType, string cueName)
     {
         if (instance != null && instance.audioEngine != null &&
-            instance.soundBanks[(int)qType] != null &&
-            instance.waveBanks[(int)qType] != null)
+            instance.soundBanks.ContainsKey((int)qType) &&
+            instance.waveBanks.ContainsKey((int)qType))
         {
             instance.soundBanks[(int)qType].PlayCue(cueName);
         }

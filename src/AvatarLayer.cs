@@ -37,7 +37,7 @@ internal sealed class AvatarLayer
 		{
 			';'
 		});
-		if (parts.Length > 0)
+		if (parts.Length > 2)
 		{
 			// Repeated tracks of the same kind are merged, so their values form a sequence in
 			// input order.
@@ -85,7 +85,7 @@ internal sealed class AvatarLayer
 		{
 			effect = contentManager.Load<Effect>(ResourceStrings.GetString(-921618484));
 		}
-		if (parts.Length > 0)
+		if (parts.Length > 1)
 		{
 			var coordinates = parts[1].Split(new[]
 			{
@@ -187,7 +187,7 @@ internal sealed class AvatarLayer
 			// full MaxSize height every 10 seconds, offset by the track time; option 1 swaps the
 			// axes.
 			var wave = (float)Math.Sin((GameManager.SessionTime * (1.5f + phase) - phase)) + 1f;
-			var horizontal = -20f + wave * 40f;
+			var horizontal = -20f + wave * 20f;
 			var vertical = (GameManager.SessionTime * 0.1f - Effects[2].Times[0]) % 1f * (0f - LayerList.MaxSize.Y);
 			if (PuzzleScreen.CurrentPuzzle.PuzzleOption == 1)
 			{
@@ -220,7 +220,7 @@ internal sealed class AvatarLayer
 			// sizes must accept that count.
 			var weights = ComputeGaussianWeights(radius, k);
 			effect.Parameters[ResourceStrings.GetString(-921618344)].SetValue(weights);
-			effect.Parameters[ResourceStrings.GetString(-921618346)].SetValue(texture);
+			effect.Parameters[ResourceStrings.GetString(-921618346)].SetValue(drawTexture);
 			var offsets = ComputeSampleOffsets(radius, (float)drawTexture.Width, (float)drawTexture.Height);
 			effect.Parameters[ResourceStrings.GetString(-921618244)].SetValue(offsets);
 			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, effect);

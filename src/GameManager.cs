@@ -6,6 +6,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using Arranger;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
@@ -113,11 +114,11 @@ public sealed class GameManager : GameComponent
         {
             HasSaveFile = true;
             // Any read error is swallowed, so a bad file leaves whatever values were read before
-            // it failed, and the method still returns true.
+            // it failed, and the method still returns true; the file is closed either way.
             try
             {
-                Stream stream = container.OpenFile(path, FileMode.Open);
-                XmlReader reader = XmlReader.Create(stream);
+                using Stream stream = container.OpenFile(path, FileMode.Open);
+                using XmlReader reader = XmlReader.Create(stream);
                 reader.ReadStartElement();
 
                 reader.ReadStartElement(ResourceStrings.GetString(-921619782));
@@ -478,7 +479,15 @@ public sealed class GameManager : GameComponent
             songIndex = RandomHelper.SharedRandom().Next(0, CreditsText.CreditsHeadings.Length);
         }
         lastSongIndex = songIndex;
-        currentSong = contentManager.Load<Song>(ResourceStrings.GetString(-921619744) + CreditsText.CreditsHeadings[songIndex]);
+        try
+        {
+            currentSong = contentManager.Load<Song>(ResourceStrings.GetString(-921619744) + CreditsText.CreditsHeadings[songIndex]);
+        }
+        catch (NoAudioHardwareException)
+        {
+            // Without audio hardware no song plays; isLoadingSong stays set, so none is tried again.
+            return;
+        }
         MediaPlayer.Volume = MusicVolume;
         MediaPlayer.IsRepeating = false;
         MediaPlayer.Play(currentSong);

@@ -85,12 +85,9 @@ public sealed class InputManager
         return WasKeyPressed(Keys.Escape) || WasButtonPressed(Buttons.Start);
     }
 
-    /// <summary>
-    /// This per-player overload checks A, not Escape or Start like the overload without a player.
-    /// </summary>
     public bool IsPausePressed(PlayerIndex playerIndex)
     {
-        return WasKeyPressed(Keys.A, playerIndex) || WasButtonPressed(Buttons.A, playerIndex);
+        return WasKeyPressed(Keys.Escape, playerIndex) || WasButtonPressed(Buttons.Start, playerIndex);
     }
 
     /// <summary>

@@ -59,6 +59,7 @@ public sealed class MainMenuScreen : MenuScreen
     {
         overlayTexture = null;
         backgroundTexture = null;
+        avatarTarget.Dispose();
         avatarTarget = null;
 
         if (avatar != null)
@@ -216,6 +217,8 @@ public sealed class MainMenuScreen : MenuScreen
         }
         catch
         {
+            // A failed load is not retried: isLoadingAvatar stays set, so no new load starts.
+            return;
         }
 
         isLoadingAvatar = false;

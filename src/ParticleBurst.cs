@@ -44,7 +44,9 @@ sealed class ParticleBurst
 
     public void Launch(Vector2 spawnLocation)
     {
-        // Start from a random point along the bottom edge of the screen
+        // Start from the given location, or from a random point along the bottom edge of the
+        // screen when it is zero
+        position = spawnLocation;
         if (spawnLocation == Vector2.Zero)
         {
             position = new Vector2(RandomHelper.NextFloat(GameManager.ScreenSize.X * 0.160f, GameManager.ScreenSize.X * 0.875f), GameManager.ScreenSize.Y);
@@ -59,6 +61,7 @@ sealed class ParticleBurst
         effect.Stop();
         // variable colours, drift and rising speed for each particle
         color = new Color((int)(byte)RandomHelper.SharedRandom().Next(0, 256), (int)(byte)RandomHelper.SharedRandom().Next(0, 256), (int)(byte)RandomHelper.SharedRandom().Next(0, 256), 255);
+        effect.Color = color;
         drift = RandomHelper.NextFloat(-1f, 1f);
         riseSpeed = RandomHelper.NextFloat(0.50f, 1f);
         riseProgress = 0f;

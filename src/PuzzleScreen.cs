@@ -113,6 +113,10 @@ internal sealed class PuzzleScreen : GameScreen
         hudTexture = null;
         victoryTexture = null;
         BoardTexture = null;
+        if (renderTarget != null)
+        {
+            renderTarget.Dispose();
+        }
         gridCorner = null;
         gridHorizontal = null;
 
@@ -462,8 +466,13 @@ internal sealed class PuzzleScreen : GameScreen
                     else
                     {
                         // While tiles shuffle, the camera is pinned to the board centre. Half a
-                        // tile is subtracted because each tile is drawn centred on x * size.
+                        // tile is subtracted because each tile is drawn centred on x * size;
+                        // option 1 swaps the width and height.
                         MainCamera.Position = new Vector2(BoardTexture.Width * 0.5f - (GameManager.DefaultTileSize.X * 0.5f), BoardTexture.Height * 0.5f - (GameManager.DefaultTileSize.Y * 0.5f));
+                        if (CurrentPuzzle.PuzzleOption == 1)
+                        {
+                            MainCamera.Position = new Vector2(BoardTexture.Height * 0.5f - (GameManager.DefaultTileSize.X * 0.5f), BoardTexture.Width * 0.5f - (GameManager.DefaultTileSize.Y * 0.5f));
+                        }
                     }
                 }
                 else

@@ -196,10 +196,9 @@ sealed class PuzzleScreen2
                         }
                     }
                 }
-                else if (input.WasButtonPressed(Buttons.LeftShoulder, player.Player))
+                else if (input.WasButtonPressed(Buttons.LeftShoulder, player.Player) && PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y] >= 0)
                 {
-                    // This indexes PuzzleTiles with the raw cell value, so the cell under the
-                    // cursor is expected to hold a tile index (zero or more).
+                    // Like A, the shoulders do nothing on an empty cell.
                     TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y]];
                     transformableImageComponent.Rotation(transformableImageComponent.Rotation() - (float)(Math.PI * 0.50));
                     // Wraps the rotation a full turn so it stays within [-pi, pi]. The 0.10 slack absorbs
@@ -211,7 +210,7 @@ sealed class PuzzleScreen2
                     }
                     AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921618901));
                 }
-                else if (input.WasButtonPressed(Buttons.RightShoulder, player.Player))
+                else if (input.WasButtonPressed(Buttons.RightShoulder, player.Player) && PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y] >= 0)
                 {
                     TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y]];
                     transformableImageComponent.Rotation(transformableImageComponent.Rotation() + (float)(Math.PI * 0.50));
@@ -404,12 +403,12 @@ sealed class PuzzleScreen2
 
             // Scrolls one row at a time so the selection stays in the ThresholdHigh visible rows.
             // With ThresholdMid 4 and ThresholdHigh 3, selection 12 at row 0 gives 12 > 11, so it
-            // scrolls to 1.
+            // scrolls to 1. An empty tray (selection -1) scrolls back no further than row 0.
             if (selectedIndex - scrollRow * HudPanel.ThresholdMid > HudPanel.ThresholdHigh * HudPanel.ThresholdMid - 1)
             {
                 scrollRow++;
             }
-            else if (selectedIndex - scrollRow * HudPanel.ThresholdMid < 0)
+            else if (selectedIndex - scrollRow * HudPanel.ThresholdMid < 0 && scrollRow > 0)
             {
                 scrollRow--;
             }
@@ -521,30 +520,30 @@ sealed class PuzzleScreen2
                         Microsoft.Xna.Framework.Vector2 slotPosition = HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(xOffset, yOffset + liftCount);
                         if (componentsShown == selectedIndex)
                         {
-                            DrawingManager.DrawOnLayer(new DrawRequest(selectedSlotTexture, slotPosition, new Microsoft.Xna.Framework.Vector2(0.50f), true, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+                            DrawingManager.DrawOnLayer(new DrawRequest(selectedSlotTexture, slotPosition, new Microsoft.Xna.Framework.Vector2(0.50f), true, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
                         }
                         else
                         {
-                            DrawingManager.DrawOnLayer(new DrawRequest(slotTexture, slotPosition, new Microsoft.Xna.Framework.Vector2(0.50f), true, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+                            DrawingManager.DrawOnLayer(new DrawRequest(slotTexture, slotPosition, new Microsoft.Xna.Framework.Vector2(0.50f), true, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
                         }
                         if (transformableImageComponent != null)
                         {
                             // The tile is scaled so its longer side matches HudSpacing.
                             float imageScale = HudPanel.HudSpacing / Math.Max(GameManager.DefaultTileSize.X, GameManager.DefaultTileSize.Y);
-                            transformableImageComponent.Draw(slotPosition, imageScale, 1f, HudPanel.ThresholdLow, true);
+                            transformableImageComponent.Draw(slotPosition, imageScale, fadeCount, HudPanel.ThresholdLow, true);
                         }
                     }
                     componentsShown++;
                 }
                 if (scrollRow > 0)
                 {
-                    DrawingManager.DrawOnLayer(new DrawRequest(scrollArrowTexture, HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(308, -10 + liftCount), true, null, 0, Microsoft.Xna.Framework.Vector2.One, new Microsoft.Xna.Framework.Vector2(1f), true, Microsoft.Xna.Framework.Color.White, false, false, null), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+                    DrawingManager.DrawOnLayer(new DrawRequest(scrollArrowTexture, HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(308, -10 + liftCount), true, null, 0, Microsoft.Xna.Framework.Vector2.One, new Microsoft.Xna.Framework.Vector2(1f), true, Microsoft.Xna.Framework.Color.White * fadeCount, false, false, null), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
                 }
                 // The down arrow appears while more rows remain below; a negative maxScrollRow
                 // hides it.
                 if (scrollRow < maxScrollRow)
                 {
-                    DrawingManager.DrawOnLayer(new DrawRequest(scrollArrowTexture, HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(308, 580 + liftCount), true, null, 0, Microsoft.Xna.Framework.Vector2.One, new Microsoft.Xna.Framework.Vector2(1f), true, Microsoft.Xna.Framework.Color.White, false, true, null), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+                    DrawingManager.DrawOnLayer(new DrawRequest(scrollArrowTexture, HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(308, 580 + liftCount), true, null, 0, Microsoft.Xna.Framework.Vector2.One, new Microsoft.Xna.Framework.Vector2(1f), true, Microsoft.Xna.Framework.Color.White * fadeCount, false, true, null), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
                 }
             }
         }

@@ -108,9 +108,10 @@ internal sealed class StorageSelectScreen : GameScreen
 			}
 			catch
 			{
-				// If opening the selector throws, the wait text is hidden again; controllingPlayer
-				// stays set, so HandleInput stops reacting to player 0 presses.
+				// If opening the selector throws, the wait text is hidden again and no player is
+				// chosen, so the next press asks for the selector again.
 				selectingDevice = false;
+				controllingPlayer = -1;
 			}
 		}
 		base.Update(elapsed, otherScreenHasFocus, coveredByOtherScreen);

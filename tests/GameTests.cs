@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -352,6 +353,24 @@ public sealed class GameTests
             {
                 AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(cue));
             }
+        });
+
+        // Without audio hardware the game starts and runs silently, and setting volumes does nothing.
+        var silent = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "TilePuzzle")) { WorkingDirectory = AppContext.BaseDirectory };
+        silent.Environment["ALSOFT_DRIVERS"] = "none";
+        using (Process game = Process.Start(silent))
+        {
+            Assert.False(game.WaitForExit(5000));
+            game.Kill();
+        }
+        f.Run(() =>
+        {
+            var audio = Field<AudioManager>(typeof(AudioManager), "instance");
+            FieldInfo engine = typeof(AudioManager).GetField("audioEngine", BindingFlags.NonPublic | BindingFlags.Instance);
+            object hardware = engine.GetValue(audio);
+            engine.SetValue(audio, null);
+            AudioManager.SetGlobalVariables();
+            engine.SetValue(audio, hardware);
         });
     }
 

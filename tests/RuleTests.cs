@@ -307,6 +307,7 @@ public class LayerParsingRuleTests
         Assert.Equal(new[] { 1, 2 }, layer.Effects[4].Values);
         Assert.Equal(0.002f, layer.Effects[4].Times[1], 5);
         Assert.Equal(0.5f, layer.Effects[3].Times[0], 5);
+        Assert.Empty(new AvatarLayer("RC91137EF;10:20", null).Effects); // no tracks section
     }
 }
 

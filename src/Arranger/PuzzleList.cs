@@ -26,7 +26,7 @@ namespace Arranger
                 string itemPath= rootDirectory+"/StoneSurgeryList.xml";
 
 
-                XmlReader reader = XmlReader.Create(itemPath);
+                using XmlReader reader = XmlReader.Create(itemPath);
                 XmlSerializer serializer = new XmlSerializer(typeof(List<PuzzleListItem>));
 
                 // Each item's Load is called after deserialising because thumbnails and saved
@@ -37,8 +37,7 @@ namespace Arranger
                 {
                     item.Load(contentManager);
                 }
-                // The reader is only closed after every item has loaded; an exception earlier
-                // leaves it open.
+                // The reader is closed after every item has loaded, or by the using when one throws.
                 reader.Close();
 
 
