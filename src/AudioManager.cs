@@ -117,11 +117,15 @@ public sealed class AudioManager : GameComponent
         // Bank file names are built from a shared prefix, the category name, and an extension for
         // each bank type. A category that is already loaded is skipped, and so is every one when
         // there is no audio engine.
-        if (instance.audioEngine != null && !instance.soundBanks.ContainsKey((int)qType))
+        if (instance.audioEngine == null)
+        {
+            return;
+        }
+        if (!instance.soundBanks.ContainsKey((int)qType))
         {
             instance.soundBanks.Add((int)qType, new SoundBank(instance.audioEngine, ResourceStrings.GetString(-921618877) + qType.ToString() + ResourceStrings.GetString(-921618762)));
         }
-        if (instance.audioEngine != null && !instance.waveBanks.ContainsKey((int)qType))
+        if (!instance.waveBanks.ContainsKey((int)qType))
         {
             instance.waveBanks.Add((int)qType, new WaveBank(instance.audioEngine, ResourceStrings.GetString(-921618877) + qType.ToString() + ResourceStrings.GetString(-921618781)));
         }
