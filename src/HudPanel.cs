@@ -6,11 +6,11 @@ using Microsoft.Xna.Framework;
 /// </summary>
 internal sealed class HudPanel
 {
-	private List<PuzzleScreen2> puzzles;
+	private List<PuzzleTray> puzzles;
 	public HudPanel()
 	{
-		puzzles = new List<PuzzleScreen2>();
-		puzzles.Add(new PuzzleScreen2(default(GameMode)));
+		puzzles = new List<PuzzleTray>();
+		puzzles.Add(new PuzzleTray(default(GameMode)));
 	}
 	/// <summary>
 	/// Shared mutable layout values: a change here affects every user of the class.

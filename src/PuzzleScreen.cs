@@ -130,8 +130,8 @@ internal sealed class PuzzleScreen : GameScreen
         layers = null;
         CurrentPuzzle = null;
 
-        // The second screen's content is unloaded together with this one.
-        PuzzleScreen2.UnloadContent();
+        // The tray's content is unloaded together with the screen's.
+        PuzzleTray.UnloadContent();
 
         base.UnloadContent();
     }
@@ -218,7 +218,7 @@ internal sealed class PuzzleScreen : GameScreen
 
         hudPanel = new HudPanel();
 
-        PuzzleScreen2.LoadContent(ScreenManager.Content, ScreenManager.Font, ScreenManager);
+        PuzzleTray.LoadContent(ScreenManager.Content, ScreenManager.Font, ScreenManager);
 
         // IsSolved starts from the HUD panel's state right after the tiles are built.
         IsSolved = hudPanel.IsPanelReady();

@@ -436,7 +436,7 @@ public sealed class GameTests
         Assert.DoesNotContain(old, f.Screens.GetScreens());
         Assert.Same(Puzzles[0], PuzzleScreen.CurrentPuzzle);
         Assert.NotNull(PuzzleScreen.BoardTexture);
-        Assert.NotNull(Field<Texture2D>(typeof(PuzzleScreen2), "slotTexture"));
+        Assert.NotNull(Field<Texture2D>(typeof(PuzzleTray), "slotTexture"));
     }
 
     [Fact]

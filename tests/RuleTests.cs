@@ -116,7 +116,7 @@ public class TrayRuleTests
     /// Builds the statics as PuzzleScreen.CreateTiles does, with the given ids already on their
     /// own cells, every tile at rotation 0, and the tray sorted so selection 0 is its lowest id.
     /// </summary>
-    private static PuzzleScreen2 NewTray(int width, int height, int option, params int[] placed)
+    private static PuzzleTray NewTray(int width, int height, int option, params int[] placed)
     {
         GameManager.ShuffleTiles = false;
         GameManager.ActivePlayer = PlayerIndex.One;
@@ -139,16 +139,16 @@ public class TrayRuleTests
                 PuzzleScreen.PuzzleTiles.Add(tile);
             }
         PuzzleScreen.PlayerCursors = new Dictionary<int, PlayerSlot> { { 0, new PlayerSlot(PlayerIndex.One) } };
-        var screen = new PuzzleScreen2(GameMode.Normal);
-        Tray(screen).Sort();
-        return screen;
+        var tray = new PuzzleTray(GameMode.Normal);
+        Tray(tray).Sort();
+        return tray;
     }
 
-    private static List<int> Tray(PuzzleScreen2 screen) =>
-        (List<int>)typeof(PuzzleScreen2).GetField("pendingPieces", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+    private static List<int> Tray(PuzzleTray tray) =>
+        (List<int>)typeof(PuzzleTray).GetField("pendingPieces", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tray);
 
-    private static int Selected(PuzzleScreen2 screen) =>
-        (int)typeof(PuzzleScreen2).GetField("selectedIndex", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+    private static int Selected(PuzzleTray tray) =>
+        (int)typeof(PuzzleTray).GetField("selectedIndex", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tray);
 
     private static PlayerSlot Player => PuzzleScreen.PlayerCursors[0];
     private static int[][] Cells => PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles;
@@ -156,55 +156,55 @@ public class TrayRuleTests
     [Fact]
     public void APlacesSelectedPieceAndSwapsOccupiedCellBackIntoTray()
     {
-        var screen = NewTray(2, 2, 0);
-        screen.HandleInput(RuleInput.Pad(Buttons.A));
+        var tray = NewTray(2, 2, 0);
+        tray.HandleInput(RuleInput.Pad(Buttons.A));
         Assert.Equal(0, Cells[0][0]);
-        Assert.Equal(new[] { 1, 2, 3 }, Tray(screen));
+        Assert.Equal(new[] { 1, 2, 3 }, Tray(tray));
 
-        screen.HandleInput(RuleInput.Pad(Buttons.A)); // occupied: piece 0 comes back, last
+        tray.HandleInput(RuleInput.Pad(Buttons.A)); // occupied: piece 0 comes back, last
         Assert.Equal(1, Cells[0][0]);
-        Assert.Equal(new[] { 2, 3, 0 }, Tray(screen));
-        Assert.Equal(2, Selected(screen));
+        Assert.Equal(new[] { 2, 3, 0 }, Tray(tray));
+        Assert.Equal(2, Selected(tray));
     }
 
     [Fact]
     public void XLiftsAndSelectsWhileBLiftsKeepingSelection()
     {
-        var screen = NewTray(2, 2, 0, 0, 2); // board holds 0 at (0,0) and 2 at (1,0)
-        Assert.Equal(new[] { 1, 3 }, Tray(screen));
+        var tray = NewTray(2, 2, 0, 0, 2); // board holds 0 at (0,0) and 2 at (1,0)
+        Assert.Equal(new[] { 1, 3 }, Tray(tray));
 
-        screen.HandleInput(RuleInput.Pad(Buttons.B));
+        tray.HandleInput(RuleInput.Pad(Buttons.B));
         Assert.Equal(-1, Cells[0][0]);
-        Assert.Equal(new[] { 1, 3, 0 }, Tray(screen));
-        Assert.Equal(0, Selected(screen));
+        Assert.Equal(new[] { 1, 3, 0 }, Tray(tray));
+        Assert.Equal(0, Selected(tray));
 
         Player.PreviousPosition = new Point(1, 0);
-        screen.HandleInput(RuleInput.Pad(Buttons.X));
+        tray.HandleInput(RuleInput.Pad(Buttons.X));
         Assert.Equal(-1, Cells[1][0]);
-        Assert.Equal(new[] { 1, 3, 0, 2 }, Tray(screen));
-        Assert.Equal(3, Selected(screen));
+        Assert.Equal(new[] { 1, 3, 0, 2 }, Tray(tray));
+        Assert.Equal(3, Selected(tray));
     }
 
     [Fact]
     public void ShouldersTurnSelectedPieceAQuarterAndWrapAtPi()
     {
-        var screen = NewTray(2, 2, 0);
+        var tray = NewTray(2, 2, 0);
         TileSprite selected = PuzzleScreen.PuzzleTiles[0];
 
-        screen.HandleInput(RuleInput.Pad(Buttons.LeftShoulder));
+        tray.HandleInput(RuleInput.Pad(Buttons.LeftShoulder));
         Assert.Equal(-MathHelper.PiOver2, selected.Rotation(), 4);
-        screen.HandleInput(RuleInput.Pad(Buttons.LeftShoulder)); // reaches -pi: stored as +pi
+        tray.HandleInput(RuleInput.Pad(Buttons.LeftShoulder)); // reaches -pi: stored as +pi
         Assert.Equal((float)Math.PI, selected.Rotation(), 4);
 
         // From the half turn that the deal or the right wrap leaves, a turn still turns.
         selected.Rotation(-(float)Math.PI);
-        screen.HandleInput(RuleInput.Pad(Buttons.LeftShoulder));
+        tray.HandleInput(RuleInput.Pad(Buttons.LeftShoulder));
         Assert.Equal(MathHelper.PiOver2, selected.Rotation(), 4);
 
         selected.Rotation(MathHelper.PiOver2);
-        screen.HandleInput(RuleInput.Pad(Buttons.RightShoulder)); // reaches +pi: stored as -pi
+        tray.HandleInput(RuleInput.Pad(Buttons.RightShoulder)); // reaches +pi: stored as -pi
         Assert.Equal(-(float)Math.PI, selected.Rotation(), 4);
-        screen.HandleInput(RuleInput.Pad(Buttons.RightShoulder));
+        tray.HandleInput(RuleInput.Pad(Buttons.RightShoulder));
         Assert.Equal(-MathHelper.PiOver2, selected.Rotation(), 4);
         Assert.Equal(0f, PuzzleScreen.PuzzleTiles[1].Rotation());
     }
@@ -212,49 +212,49 @@ public class TrayRuleTests
     [Fact]
     public void DPadMovesCursorClampedToGrid()
     {
-        var screen = NewTray(3, 2, 0);
-        screen.HandleInput(RuleInput.Pad(Buttons.DPadLeft));
-        screen.HandleInput(RuleInput.Pad(Buttons.DPadUp));
+        var tray = NewTray(3, 2, 0);
+        tray.HandleInput(RuleInput.Pad(Buttons.DPadLeft));
+        tray.HandleInput(RuleInput.Pad(Buttons.DPadUp));
         Assert.Equal(Point.Zero, Player.PreviousPosition);
 
         for (int i = 0; i < 4; i++)
         {
-            screen.HandleInput(RuleInput.Pad(Buttons.DPadRight));
-            screen.HandleInput(RuleInput.Pad(Buttons.DPadDown));
+            tray.HandleInput(RuleInput.Pad(Buttons.DPadRight));
+            tray.HandleInput(RuleInput.Pad(Buttons.DPadDown));
         }
         Assert.Equal(new Point(2, 1), Player.PreviousPosition);
 
-        screen.HandleInput(RuleInput.Pad(Buttons.DPadLeft));
-        screen.HandleInput(RuleInput.Pad(Buttons.DPadUp));
+        tray.HandleInput(RuleInput.Pad(Buttons.DPadLeft));
+        tray.HandleInput(RuleInput.Pad(Buttons.DPadUp));
         Assert.Equal(new Point(1, 0), Player.PreviousPosition);
     }
 
     [Fact]
     public void SolvedOnlyWithEveryOwnPieceTurnedRight()
     {
-        var screen = NewTray(2, 2, 0, 0, 1, 2, 3);
+        var tray = NewTray(2, 2, 0, 0, 1, 2, 3);
         PuzzleScreen.PuzzleTiles[1].Rotation(0.09f);
         PuzzleScreen.PuzzleTiles[2].Rotation(-0.09f);
-        Assert.True(screen.IsSolved());
+        Assert.True(tray.IsSolved());
 
         PuzzleScreen.PuzzleTiles[3].Rotation(0.15f);
-        Assert.False(screen.IsSolved());
+        Assert.False(tray.IsSolved());
         PuzzleScreen.PuzzleTiles[3].Rotation(0f);
 
         Cells[0][0] = 1; Cells[0][1] = 0; // both pieces on the wrong cell
-        Assert.False(screen.IsSolved());
+        Assert.False(tray.IsSolved());
         Assert.False(NewTray(2, 2, 0, 0, 1, 2).IsSolved()); // piece 3 still in the tray
     }
 
     [Fact]
     public void TallPuzzleSolvedWithQuarterTurnEitherWay()
     {
-        var screen = NewTray(2, 2, 1, 0, 1, 2, 3);
+        var tray = NewTray(2, 2, 1, 0, 1, 2, 3);
         for (int i = 0; i < 4; i++)
             PuzzleScreen.PuzzleTiles[i].Rotation(i % 2 == 0 ? MathHelper.PiOver2 : -MathHelper.PiOver2);
-        Assert.True(screen.IsSolved());
+        Assert.True(tray.IsSolved());
         PuzzleScreen.PuzzleTiles[2].Rotation(0f);
-        Assert.False(screen.IsSolved());
+        Assert.False(tray.IsSolved());
     }
 
     [Fact]
@@ -265,13 +265,13 @@ public class TrayRuleTests
             PuzzleScreen.IsSolved = false;
             PuzzleScreen.IsOverlayActive = false;
             PuzzleScreen.OverlayTimer = 0f;
-            var screen = NewTray(2, 2, 0, 0, 1);
+            var tray = NewTray(2, 2, 0, 0, 1);
             Player.PreviousPosition = new Point(1, 0);
-            screen.HandleInput(RuleInput.Pad(Buttons.A)); // piece 2 placed, 3 still pending
+            tray.HandleInput(RuleInput.Pad(Buttons.A)); // piece 2 placed, 3 still pending
             Assert.False(PuzzleScreen.IsSolved);
 
             Player.PreviousPosition = new Point(1, 1);
-            screen.HandleInput(RuleInput.Pad(Buttons.A));
+            tray.HandleInput(RuleInput.Pad(Buttons.A));
             Assert.True(PuzzleScreen.IsSolved);
             Assert.True(PuzzleScreen.IsOverlayActive);
             Assert.Equal(5f, PuzzleScreen.OverlayTimer);

@@ -15,7 +15,7 @@ using FloodedRenderEngine.Drawing;
 /// already on the board; otherwise one player places pieces from the pending tray onto empty or
 /// occupied cells.
 /// </summary>
-sealed class PuzzleScreen2
+sealed class PuzzleTray
 {
     // Fields
     List<int> pendingPieces;
@@ -33,7 +33,7 @@ sealed class PuzzleScreen2
     static GameConfig config;
 
     // Methods
-    public PuzzleScreen2(GameMode mode)
+    public PuzzleTray(GameMode mode)
     {
         gameMode = mode;
         pendingPieces = new List<int>();
