@@ -2,48 +2,48 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
 /// <summary>
-/// Wraps a single puzzle created at construction; every call goes to element 0.
+/// Wraps a single tray created at construction; every call goes to element 0.
 /// </summary>
 internal sealed class HudPanel
 {
-	private List<PuzzleTray> puzzles;
+	private List<PuzzleTray> trays;
 	public HudPanel()
 	{
-		puzzles = new List<PuzzleTray>();
-		puzzles.Add(new PuzzleTray(default(GameMode)));
+		trays = new List<PuzzleTray>();
+		trays.Add(new PuzzleTray(default(GameMode)));
 	}
 	/// <summary>
 	/// Shared mutable layout values: a change here affects every user of the class.
 	/// </summary>
 	public static Vector2 HudPosition = new Vector2(910f, 85f);
 	public static float HudSpacing = 69f;
-	public static int ThresholdLow = 3;
-	public static int ThresholdMid = 4;
-	public static int ThresholdHigh = 8;
+	public static int HudLayer = 3;
+	public static int TrayColumns = 4;
+	public static int TrayRows = 8;
 	public static int ThresholdMax = 15;
-	public void ForwardInput(InputManager input)
+	public void HandleInput(InputManager input)
 	{
-		var puzzle = puzzles[0];
-		puzzle.HandleInput(input);
+		var tray = trays[0];
+		tray.HandleInput(input);
 	}
-	public bool TryForwardPress(int x, int y)
+	public bool IsPieceAligned(int x, int y)
 	{
-		var puzzle = puzzles[0];
-		return puzzle.IsPieceAligned(x, y);
+		var tray = trays[0];
+		return tray.IsPieceAligned(x, y);
 	}
-	public bool IsPanelReady()
+	public bool IsSolved()
 	{
-		var puzzle = puzzles[0];
-		return puzzle.IsSolved();
+		var tray = trays[0];
+		return tray.IsSolved();
 	}
-	public void ForwardTime(float time)
+	public void UpdateZoom(float time)
 	{
-		var puzzle = puzzles[0];
-		puzzle.UpdateZoom(time);
+		var tray = trays[0];
+		tray.UpdateZoom(time);
 	}
-	public void ForwardElapsed(float time)
+	public void Draw(float time)
 	{
-		var puzzle = puzzles[0];
-		puzzle.Draw(time);
+		var tray = trays[0];
+		tray.Draw(time);
 	}
 }

@@ -221,7 +221,7 @@ internal sealed class PuzzleScreen : GameScreen
         PuzzleTray.LoadContent(ScreenManager.Content, ScreenManager.Font, ScreenManager);
 
         // IsSolved starts from the HUD panel's state right after the tiles are built.
-        IsSolved = hudPanel.IsPanelReady();
+        IsSolved = hudPanel.IsSolved();
 
 
     }
@@ -248,7 +248,7 @@ internal sealed class PuzzleScreen : GameScreen
         {
             if (!IsSolved)
             {
-                hudPanel.ForwardInput(input);
+                hudPanel.HandleInput(input);
             }
 
             if (input.WasButtonPressed(Buttons.Back, GameManager.ActivePlayer))
@@ -431,7 +431,7 @@ internal sealed class PuzzleScreen : GameScreen
                         // Moves accumulates elapsed play time in ticks. One frame at 1/60 s adds
                         // about 166,666 ticks.
                         CurrentPuzzle.SavedPuzzle.Moves += TimeSpan.FromSeconds(timeElapsed).Ticks;
-                        hudPanel.ForwardTime(timeElapsed);
+                        hudPanel.UpdateZoom(timeElapsed);
                     }
 
                     if (!GameManager.ShuffleTiles)
@@ -892,9 +892,9 @@ internal sealed class PuzzleScreen : GameScreen
                     if (tileIndex >= 0)
                     {
 
-                        // Tiles for which TryForwardPress returns false get the red pulsing
+                        // Tiles for which IsPieceAligned returns false get the red pulsing
                         // highlight.
-                        if (!hudPanel.TryForwardPress(x, y))
+                        if (!hudPanel.IsPieceAligned(x, y))
                         {
                             Rectangle outlineRect = new Rectangle((int)((x * GameManager.DefaultTileSize.X) - (GameManager.DefaultTileSize.X * 0.5f)), (int)((y * GameManager.DefaultTileSize.Y) - (GameManager.DefaultTileSize.Y * 0.5f)), GameManager.DefaultTileSize.X, GameManager.DefaultTileSize.Y);
 
@@ -921,7 +921,7 @@ internal sealed class PuzzleScreen : GameScreen
         if (!IsSolved)
         {
 
-            hudPanel.ForwardElapsed(TransitionPosition);
+            hudPanel.Draw(TransitionPosition);
 
 
 
@@ -929,7 +929,7 @@ internal sealed class PuzzleScreen : GameScreen
         }
         else
         {
-            DrawingManager.DrawOnLayer(new DrawRequest(starTexture, new Vector2(1020, 610 + boxHeight), Vector2.Zero, false, true, 0, Vector2.One, Microsoft.Xna.Framework.Color.White * TransitionAlpha), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+            DrawingManager.DrawOnLayer(new DrawRequest(starTexture, new Vector2(1020, 610 + boxHeight), Vector2.Zero, false, true, 0, Vector2.One, Microsoft.Xna.Framework.Color.White * TransitionAlpha), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
 
 
         }

@@ -207,14 +207,14 @@ sealed class PuzzleSelectScreen : GameScreen
 
         if (scrollRow > 0)
         {
-            DrawingManager.DrawOnLayer(new DrawRequest(arrowTexture, new Vector2(1150f, 100f), true, null, 0.0f, Vector2.One, new Vector2(0.5f), true, Color.White * TransitionAlpha, false, false, null), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+            DrawingManager.DrawOnLayer(new DrawRequest(arrowTexture, new Vector2(1150f, 100f), true, null, 0.0f, Vector2.One, new Vector2(0.5f), true, Color.White * TransitionAlpha, false, false, null), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
         }
 
         // Down arrow shows while rows remain below the window; 20 items in 6 columns make 4 rows,
         // so it shows only at scrollRow 0.
         if (scrollRow < Math.Ceiling((double)GameManager.PuzzleList.PuzzleItems.Count / columns) - visibleRows)
         {
-            DrawingManager.DrawOnLayer(new DrawRequest(arrowTexture, new Vector2(1150f, 600f), true, null, 0.0f, Vector2.One, new Vector2(0.5f), true, Color.White * TransitionAlpha, false, true, null), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+            DrawingManager.DrawOnLayer(new DrawRequest(arrowTexture, new Vector2(1150f, 600f), true, null, 0.0f, Vector2.One, new Vector2(0.5f), true, Color.White * TransitionAlpha, false, true, null), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
         }
 
         Vector2 strPos = new Vector2(150, GameManager.ScreenSize.Y - 100);

@@ -78,10 +78,10 @@ sealed class PuzzleTray
                 }
             }
             scrollRow = 0;
-            // Number of tray rows that can scroll past the visible rows: with 20 pieces,
-            // ThresholdMid 4 and ThresholdHigh 3, that is ceil(20/4) - 3 = 2. It can go negative
+            // Number of tray rows that can scroll past the visible rows: with 40 pieces,
+            // TrayColumns 4 and TrayRows 8, that is ceil(40/4) - 8 = 2. It can go negative
             // when everything fits.
-            maxScrollRow = (int)Math.Ceiling((double)pendingPieces.Count / (double)HudPanel.ThresholdMid) - HudPanel.ThresholdHigh;
+            maxScrollRow = (int)Math.Ceiling((double)pendingPieces.Count / (double)HudPanel.TrayColumns) - HudPanel.TrayRows;
         }
     }
 
@@ -129,7 +129,7 @@ sealed class PuzzleTray
         {
             // Recomputed here rather than after each change, so the down arrow in Draw reflects at
             // most a one frame old count.
-            maxScrollRow = (int)Math.Ceiling((double)pendingPieces.Count / (double)HudPanel.ThresholdMid) - HudPanel.ThresholdHigh;
+            maxScrollRow = (int)Math.Ceiling((double)pendingPieces.Count / (double)HudPanel.TrayColumns) - HudPanel.TrayRows;
             GamePadState gamePadState = GamePad.GetState(GameManager.ActivePlayer);
             if (gamePadState.Triggers.Left > 0)
             {
@@ -368,13 +368,13 @@ sealed class PuzzleTray
             }
             else if (input.WasButtonPressed(Buttons.RightThumbstickUp, GameManager.ActivePlayer))
             {
-                // Up and down on the right stick jump one tray row, which is ThresholdMid slots
+                // Up and down on the right stick jump one tray row, which is TrayColumns slots
                 // wide.
-                selectedIndex = Math.Max(0, selectedIndex - HudPanel.ThresholdMid);
+                selectedIndex = Math.Max(0, selectedIndex - HudPanel.TrayColumns);
             }
             else if (input.WasButtonPressed(Buttons.RightThumbstickDown, GameManager.ActivePlayer))
             {
-                selectedIndex = Math.Min(pendingPieces.Count - 1, selectedIndex + HudPanel.ThresholdMid);
+                selectedIndex = Math.Min(pendingPieces.Count - 1, selectedIndex + HudPanel.TrayColumns);
             }
             else if (input.WasButtonPressed(Buttons.LeftThumbstickLeft, GameManager.ActivePlayer)
                 || input.WasButtonPressed(Buttons.DPadLeft, GameManager.ActivePlayer))
@@ -401,14 +401,14 @@ sealed class PuzzleTray
                 player.PreviousPosition.Y = Math.Min(GameManager.Origin.Y - 1, player.PreviousPosition.Y + 1);
             }
 
-            // Scrolls one row at a time so the selection stays in the ThresholdHigh visible rows.
-            // With ThresholdMid 4 and ThresholdHigh 3, selection 12 at row 0 gives 12 > 11, so it
+            // Scrolls one row at a time so the selection stays in the TrayRows visible rows.
+            // With TrayColumns 4 and TrayRows 8, selection 32 at row 0 gives 32 > 31, so it
             // scrolls to 1. An empty tray (selection -1) scrolls back no further than row 0.
-            if (selectedIndex - scrollRow * HudPanel.ThresholdMid > HudPanel.ThresholdHigh * HudPanel.ThresholdMid - 1)
+            if (selectedIndex - scrollRow * HudPanel.TrayColumns > HudPanel.TrayRows * HudPanel.TrayColumns - 1)
             {
                 scrollRow++;
             }
-            else if (selectedIndex - scrollRow * HudPanel.ThresholdMid < 0 && scrollRow > 0)
+            else if (selectedIndex - scrollRow * HudPanel.TrayColumns < 0 && scrollRow > 0)
             {
                 scrollRow--;
             }
@@ -476,12 +476,12 @@ sealed class PuzzleTray
         foreach (PlayerSlot player in PuzzleScreen.PlayerCursors.Values)
         {
             // The cursor is scaled to 1.4 times the tile size so its frame shows around the tile.
-            DrawingManager.DrawOnLayer(new DrawRequest(cursorTexture, new Microsoft.Xna.Framework.Vector2(player.PreviousPosition.X * GameManager.DefaultTileSize.X, player.PreviousPosition.Y * GameManager.DefaultTileSize.Y + liftCount), new Microsoft.Xna.Framework.Vector2(0.50f), true, false, 0f, new Microsoft.Xna.Framework.Vector2((float)GameManager.DefaultTileSize.X / (float)cursorTexture.Width * 1.4f, (float)GameManager.DefaultTileSize.Y / (float)cursorTexture.Height * 1.4f), Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+            DrawingManager.DrawOnLayer(new DrawRequest(cursorTexture, new Microsoft.Xna.Framework.Vector2(player.PreviousPosition.X * GameManager.DefaultTileSize.X, player.PreviousPosition.Y * GameManager.DefaultTileSize.Y + liftCount), new Microsoft.Xna.Framework.Vector2(0.50f), true, false, 0f, new Microsoft.Xna.Framework.Vector2((float)GameManager.DefaultTileSize.X / (float)cursorTexture.Width * 1.4f, (float)GameManager.DefaultTileSize.Y / (float)cursorTexture.Height * 1.4f), Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
             if (GameManager.ShuffleTiles)
             {
                 if (player.IsActive)
                 {
-                    DrawingManager.DrawOnLayer(new DrawRequest(cursorTexture, new Microsoft.Xna.Framework.Vector2(player.Position.X * GameManager.DefaultTileSize.X, player.Position.Y * GameManager.DefaultTileSize.Y + liftCount), new Microsoft.Xna.Framework.Vector2(0.50f), true, false, 0f, new Microsoft.Xna.Framework.Vector2((float)GameManager.DefaultTileSize.X / (float)cursorTexture.Width * 1.4f, (float)GameManager.DefaultTileSize.Y / (float)cursorTexture.Height * 1.4f), Microsoft.Xna.Framework.Color.Red * fadeCount), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+                    DrawingManager.DrawOnLayer(new DrawRequest(cursorTexture, new Microsoft.Xna.Framework.Vector2(player.Position.X * GameManager.DefaultTileSize.X, player.Position.Y * GameManager.DefaultTileSize.Y + liftCount), new Microsoft.Xna.Framework.Vector2(0.50f), true, false, 0f, new Microsoft.Xna.Framework.Vector2((float)GameManager.DefaultTileSize.X / (float)cursorTexture.Width * 1.4f, (float)GameManager.DefaultTileSize.Y / (float)cursorTexture.Height * 1.4f), Microsoft.Xna.Framework.Color.Red * fadeCount), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
                 }
             }
             else
@@ -501,49 +501,49 @@ sealed class PuzzleTray
         }
         if (!GameManager.ShuffleTiles)
         {
-            DrawingManager.DrawOnLayer(new DrawRequest(containerTexture, new Microsoft.Xna.Framework.Vector2(120, 50), Microsoft.Xna.Framework.Vector2.Zero, false, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+            DrawingManager.DrawOnLayer(new DrawRequest(containerTexture, new Microsoft.Xna.Framework.Vector2(120, 50), Microsoft.Xna.Framework.Vector2.Zero, false, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
             float transientSpacing = -5.0f;
             {
                 int componentsShown = 0;
                 foreach (int componentIndex in pendingPieces)
                 {
                     TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[componentIndex];
-                    // Only the ThresholdHigh rows from scrollRow down are drawn, but
+                    // Only the TrayRows rows from scrollRow down are drawn, but
                     // componentsShown still counts every piece so the indices match selectedIndex.
-                    if (componentsShown >= scrollRow * HudPanel.ThresholdMid && componentsShown - scrollRow * HudPanel.ThresholdMid - HudPanel.ThresholdHigh * HudPanel.ThresholdMid < 0)
+                    if (componentsShown >= scrollRow * HudPanel.TrayColumns && componentsShown - scrollRow * HudPanel.TrayColumns - HudPanel.TrayRows * HudPanel.TrayColumns < 0)
                     {
-                        // Slot grid offset: for relative slot k, the column is k % ThresholdMid
-                        // and the row is k / ThresholdMid. The spacing is negative, so
+                        // Slot grid offset: for relative slot k, the column is k % TrayColumns
+                        // and the row is k / TrayColumns. The spacing is negative, so
                         // neighbouring slots overlap by 5 pixels.
-                        float xOffset = componentsShown - scrollRow * HudPanel.ThresholdMid > 0 ? (slotTexture.Width + transientSpacing) * ((componentsShown - scrollRow * HudPanel.ThresholdMid) % HudPanel.ThresholdMid) : 0;
-                        float yOffset = componentsShown - scrollRow * HudPanel.ThresholdMid > 0 ? (slotTexture.Height + transientSpacing) * ((int)((componentsShown - scrollRow * HudPanel.ThresholdMid) / HudPanel.ThresholdMid)) : 0;
+                        float xOffset = componentsShown - scrollRow * HudPanel.TrayColumns > 0 ? (slotTexture.Width + transientSpacing) * ((componentsShown - scrollRow * HudPanel.TrayColumns) % HudPanel.TrayColumns) : 0;
+                        float yOffset = componentsShown - scrollRow * HudPanel.TrayColumns > 0 ? (slotTexture.Height + transientSpacing) * ((int)((componentsShown - scrollRow * HudPanel.TrayColumns) / HudPanel.TrayColumns)) : 0;
                         Microsoft.Xna.Framework.Vector2 slotPosition = HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(xOffset, yOffset + liftCount);
                         if (componentsShown == selectedIndex)
                         {
-                            DrawingManager.DrawOnLayer(new DrawRequest(selectedSlotTexture, slotPosition, new Microsoft.Xna.Framework.Vector2(0.50f), true, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+                            DrawingManager.DrawOnLayer(new DrawRequest(selectedSlotTexture, slotPosition, new Microsoft.Xna.Framework.Vector2(0.50f), true, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
                         }
                         else
                         {
-                            DrawingManager.DrawOnLayer(new DrawRequest(slotTexture, slotPosition, new Microsoft.Xna.Framework.Vector2(0.50f), true, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+                            DrawingManager.DrawOnLayer(new DrawRequest(slotTexture, slotPosition, new Microsoft.Xna.Framework.Vector2(0.50f), true, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
                         }
                         if (transformableImageComponent != null)
                         {
                             // The tile is scaled so its longer side matches HudSpacing.
                             float imageScale = HudPanel.HudSpacing / Math.Max(GameManager.DefaultTileSize.X, GameManager.DefaultTileSize.Y);
-                            transformableImageComponent.Draw(slotPosition, imageScale, fadeCount, HudPanel.ThresholdLow, true);
+                            transformableImageComponent.Draw(slotPosition, imageScale, fadeCount, HudPanel.HudLayer, true);
                         }
                     }
                     componentsShown++;
                 }
                 if (scrollRow > 0)
                 {
-                    DrawingManager.DrawOnLayer(new DrawRequest(scrollArrowTexture, HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(308, -10 + liftCount), true, null, 0, Microsoft.Xna.Framework.Vector2.One, new Microsoft.Xna.Framework.Vector2(1f), true, Microsoft.Xna.Framework.Color.White * fadeCount, false, false, null), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+                    DrawingManager.DrawOnLayer(new DrawRequest(scrollArrowTexture, HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(308, -10 + liftCount), true, null, 0, Microsoft.Xna.Framework.Vector2.One, new Microsoft.Xna.Framework.Vector2(1f), true, Microsoft.Xna.Framework.Color.White * fadeCount, false, false, null), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
                 }
                 // The down arrow appears while more rows remain below; a negative maxScrollRow
                 // hides it.
                 if (scrollRow < maxScrollRow)
                 {
-                    DrawingManager.DrawOnLayer(new DrawRequest(scrollArrowTexture, HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(308, 580 + liftCount), true, null, 0, Microsoft.Xna.Framework.Vector2.One, new Microsoft.Xna.Framework.Vector2(1f), true, Microsoft.Xna.Framework.Color.White * fadeCount, false, true, null), HudPanel.ThresholdLow, DrawingBlendingType.AlphaBlend);
+                    DrawingManager.DrawOnLayer(new DrawRequest(scrollArrowTexture, HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(308, 580 + liftCount), true, null, 0, Microsoft.Xna.Framework.Vector2.One, new Microsoft.Xna.Framework.Vector2(1f), true, Microsoft.Xna.Framework.Color.White * fadeCount, false, true, null), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
                 }
             }
         }
