@@ -51,7 +51,7 @@ public sealed class GameManager : GameComponent
     private int lastSongIndex = -1;
 
     public static Point DefaultTileSize = new Point(256, 256);
-    public static Point Origin = new Point(0, 0);
+    public static Point GridSize = new Point(0, 0);
     public static Point ScreenSize = new Point(1280, 720);
     /// <summary>
     /// MaxValue means no trial limit; the title screen quits the game once this reaches zero.

@@ -145,24 +145,24 @@ internal sealed class PuzzleScreen : GameScreen
         // Grid size in tiles is the board size divided by the tile size, with integer division
         // dropping any partial tile. A 1280x720 board with 80x80 tiles gives 16 columns and 9
         // rows.
-        GameManager.Origin = new Point(BoardTexture.Width / GameManager.DefaultTileSize.X, BoardTexture.Height / GameManager.DefaultTileSize.Y);
+        GameManager.GridSize = new Point(BoardTexture.Width / GameManager.DefaultTileSize.X, BoardTexture.Height / GameManager.DefaultTileSize.Y);
 
 
         if (CurrentPuzzle.PuzzleOption == 1)
         {
             // Puzzle option 1 swaps the axes, so the same 1280x720 board gives 9 columns and 16
             // rows.
-            GameManager.Origin = new Point(BoardTexture.Height / GameManager.DefaultTileSize.Y, BoardTexture.Width / GameManager.DefaultTileSize.X);
+            GameManager.GridSize = new Point(BoardTexture.Height / GameManager.DefaultTileSize.Y, BoardTexture.Width / GameManager.DefaultTileSize.X);
         }
 
 
 
         int id = 0;
-        // Ids are assigned column by column, so id = x * Origin.Y + y. With 9 rows, the tile at
+        // Ids are assigned column by column, so id = x * GridSize.Y + y. With 9 rows, the tile at
         // (2,3) gets id 21.
-        for (int x = 0; x < GameManager.Origin.X; x++)
+        for (int x = 0; x < GameManager.GridSize.X; x++)
         {
-            for (int y = 0; y < GameManager.Origin.Y; y++)
+            for (int y = 0; y < GameManager.GridSize.Y; y++)
             {
 
                 TileSprite tile = new TileSprite(id, new Point(x, y));
@@ -176,12 +176,12 @@ internal sealed class PuzzleScreen : GameScreen
         // The saved layout is reused only when its column and row counts match the grid just
         // derived from the board; otherwise a fresh save of the new size replaces it and only the
         // best time is carried over.
-        if (GameManager.Origin.X == CurrentPuzzle.SavedPuzzle.Tiles.Length && GameManager.Origin.Y == CurrentPuzzle.SavedPuzzle.Tiles[0].Length)
+        if (GameManager.GridSize.X == CurrentPuzzle.SavedPuzzle.Tiles.Length && GameManager.GridSize.Y == CurrentPuzzle.SavedPuzzle.Tiles[0].Length)
         {
 
-            for (int x = 0; x < GameManager.Origin.X; x++)
+            for (int x = 0; x < GameManager.GridSize.X; x++)
             {
-                for (int y = 0; y < GameManager.Origin.Y; y++)
+                for (int y = 0; y < GameManager.GridSize.Y; y++)
                 {
 
                     // Each cell holds an index into PuzzleTiles. A negative value marks an empty
@@ -204,7 +204,7 @@ internal sealed class PuzzleScreen : GameScreen
         }
         else
         {
-            SavedPuzzle newSaveData = new SavedPuzzle(CurrentPuzzle.SavedPuzzle.PuzzleName, GameManager.Origin);
+            SavedPuzzle newSaveData = new SavedPuzzle(CurrentPuzzle.SavedPuzzle.PuzzleName, GameManager.GridSize);
 
             newSaveData.TimeTicks = CurrentPuzzle.SavedPuzzle.TimeTicks;
 
@@ -300,9 +300,9 @@ internal sealed class PuzzleScreen : GameScreen
     void StoreTileRotations()
     {
 
-        for (int x = 0; x < GameManager.Origin.X; x++)
+        for (int x = 0; x < GameManager.GridSize.X; x++)
         {
-            for (int y = 0; y < GameManager.Origin.Y; y++)
+            for (int y = 0; y < GameManager.GridSize.Y; y++)
             {
                 int tileIndex = CurrentPuzzle.SavedPuzzle.Tiles[x][y];
 
@@ -343,7 +343,7 @@ internal sealed class PuzzleScreen : GameScreen
         // recorded on restart.
         StoreTileRotations();
 
-        CurrentPuzzle.SavedPuzzle.InitializeGrid(GameManager.Origin);
+        CurrentPuzzle.SavedPuzzle.InitializeGrid(GameManager.GridSize);
         CurrentPuzzle.UpdateValues();
 
         // Tiles are rebuilt from the reinitialised grid, and the restart message shows for two
@@ -635,9 +635,9 @@ internal sealed class PuzzleScreen : GameScreen
 
                 // Victory here means only that no cell is empty.
                 bool isVictory = true;
-                for (int x = 0; x < GameManager.Origin.X; x++)
+                for (int x = 0; x < GameManager.GridSize.X; x++)
                 {
-                    for (int y = 0; y < GameManager.Origin.Y; y++)
+                    for (int y = 0; y < GameManager.GridSize.Y; y++)
                     {
                         int tileIndex = CurrentPuzzle.SavedPuzzle.Tiles[x][y];
 
@@ -793,8 +793,8 @@ internal sealed class PuzzleScreen : GameScreen
         // top, right, bottom.
         Rectangle drawRectangle = new Rectangle((int)Math.Max(-(GameManager.DefaultTileSize.X / 2), MainCamera.Position.X - GameManager.ScreenSize.X / 2 / MainCamera.Zoom.X), (int)(Math.Max(-(GameManager.DefaultTileSize.Y / 2), MainCamera.Position.Y - GameManager.ScreenSize.Y / 2 / MainCamera.Zoom.Y) + boxHeight),
 
-        (int)Math.Min(GameManager.Origin.X * GameManager.DefaultTileSize.X - GameManager.DefaultTileSize.X / 2, MainCamera.Position.X + GameManager.ScreenSize.X / 2 / MainCamera.Zoom.X + GameManager.DefaultTileSize.X / 2),
-        (int)Math.Min(GameManager.Origin.Y * GameManager.DefaultTileSize.Y - GameManager.DefaultTileSize.Y / 2, MainCamera.Position.Y + GameManager.ScreenSize.Y / 2 / MainCamera.Zoom.Y + GameManager.DefaultTileSize.Y / 2)
+        (int)Math.Min(GameManager.GridSize.X * GameManager.DefaultTileSize.X - GameManager.DefaultTileSize.X / 2, MainCamera.Position.X + GameManager.ScreenSize.X / 2 / MainCamera.Zoom.X + GameManager.DefaultTileSize.X / 2),
+        (int)Math.Min(GameManager.GridSize.Y * GameManager.DefaultTileSize.Y - GameManager.DefaultTileSize.Y / 2, MainCamera.Position.Y + GameManager.ScreenSize.Y / 2 / MainCamera.Zoom.Y + GameManager.DefaultTileSize.Y / 2)
 
         );
 
@@ -808,7 +808,7 @@ internal sealed class PuzzleScreen : GameScreen
 
 
 
-        Rectangle outlineBox = new Rectangle(-(GameManager.DefaultTileSize.X / 2), (int)(-(GameManager.DefaultTileSize.Y / 2) + boxHeight), GameManager.Origin.X * GameManager.DefaultTileSize.X - GameManager.DefaultTileSize.X / 2, GameManager.Origin.Y * GameManager.DefaultTileSize.Y - GameManager.DefaultTileSize.Y / 2);
+        Rectangle outlineBox = new Rectangle(-(GameManager.DefaultTileSize.X / 2), (int)(-(GameManager.DefaultTileSize.Y / 2) + boxHeight), GameManager.GridSize.X * GameManager.DefaultTileSize.X - GameManager.DefaultTileSize.X / 2, GameManager.GridSize.Y * GameManager.DefaultTileSize.Y - GameManager.DefaultTileSize.Y / 2);
 
 
         // The outline box is converted from right and bottom to width and height in the same way.
@@ -832,7 +832,7 @@ internal sealed class PuzzleScreen : GameScreen
 
 
 
-        for (int x = 0; x < GameManager.Origin.X; x++)
+        for (int x = 0; x < GameManager.GridSize.X; x++)
         {
 
             Rectangle lineRect;
@@ -845,7 +845,7 @@ internal sealed class PuzzleScreen : GameScreen
             }
 
 
-            for (int y = 0; y < GameManager.Origin.Y; y++)
+            for (int y = 0; y < GameManager.GridSize.Y; y++)
             {
 
                 if (y > 0)
@@ -882,11 +882,11 @@ internal sealed class PuzzleScreen : GameScreen
             float targetRotationalAlpha = MathHelper.Clamp(0.1f + (pulseAlpha * 0.05f * 3), 0, 1);
 
 
-            for (int x = 0; x < GameManager.Origin.X; x++)
+            for (int x = 0; x < GameManager.GridSize.X; x++)
             {
 
 
-                for (int y = 0; y < GameManager.Origin.Y; y++)
+                for (int y = 0; y < GameManager.GridSize.Y; y++)
                 {
                     int tileIndex = CurrentPuzzle.SavedPuzzle.Tiles[x][y];
                     if (tileIndex >= 0)

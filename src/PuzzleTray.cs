@@ -46,9 +46,9 @@ sealed class PuzzleTray
                 // Pieces already on the saved board are collected so they are not offered again in
                 // the tray.
                 List<int> alreadyPutawayComponents = new List<int>();
-                for (int i = 0; i < GameManager.Origin.X; i++)
+                for (int i = 0; i < GameManager.GridSize.X; i++)
                 {
-                    for (int j = 0; j < GameManager.Origin.Y; j++)
+                    for (int j = 0; j < GameManager.GridSize.Y; j++)
                     {
                         // A negative cell value means an empty cell; any value of zero or more is
                         // a tile index.
@@ -230,14 +230,14 @@ sealed class PuzzleTray
                     || input.WasButtonPressed(Buttons.DPadLeft, player.Player))
                 {
                     AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921619201));
-                    // Cursor movement is clamped to the grid, from 0 to Origin - 1 on each axis.
+                    // Cursor movement is clamped to the grid, from 0 to GridSize - 1 on each axis.
                     player.PreviousPosition.X = Math.Max(0, player.PreviousPosition.X - 1);
                 }
                 else if (input.WasButtonPressed(Buttons.LeftThumbstickRight, player.Player)
                     || input.WasButtonPressed(Buttons.DPadRight, player.Player))
                 {
                     AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921619201));
-                    player.PreviousPosition.X = Math.Min(GameManager.Origin.X - 1, player.PreviousPosition.X + 1);
+                    player.PreviousPosition.X = Math.Min(GameManager.GridSize.X - 1, player.PreviousPosition.X + 1);
                 }
                 else if (input.WasButtonPressed(Buttons.LeftThumbstickUp, player.Player)
                     || input.WasButtonPressed(Buttons.DPadUp, player.Player))
@@ -249,7 +249,7 @@ sealed class PuzzleTray
                     || input.WasButtonPressed(Buttons.DPadDown, player.Player))
                 {
                     AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921619201));
-                    player.PreviousPosition.Y = Math.Min(GameManager.Origin.Y - 1, player.PreviousPosition.Y + 1);
+                    player.PreviousPosition.Y = Math.Min(GameManager.GridSize.Y - 1, player.PreviousPosition.Y + 1);
                 }
             }
         }
@@ -386,7 +386,7 @@ sealed class PuzzleTray
                 || input.WasButtonPressed(Buttons.DPadRight, GameManager.ActivePlayer))
             {
                 AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921619201));
-                player.PreviousPosition.X = Math.Min(GameManager.Origin.X - 1, player.PreviousPosition.X + 1);
+                player.PreviousPosition.X = Math.Min(GameManager.GridSize.X - 1, player.PreviousPosition.X + 1);
             }
             else if (input.WasButtonPressed(Buttons.LeftThumbstickUp, GameManager.ActivePlayer)
                 || input.WasButtonPressed(Buttons.DPadUp, GameManager.ActivePlayer))
@@ -398,7 +398,7 @@ sealed class PuzzleTray
                 || input.WasButtonPressed(Buttons.DPadDown, GameManager.ActivePlayer))
             {
                 AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921619201));
-                player.PreviousPosition.Y = Math.Min(GameManager.Origin.Y - 1, player.PreviousPosition.Y + 1);
+                player.PreviousPosition.Y = Math.Min(GameManager.GridSize.Y - 1, player.PreviousPosition.Y + 1);
             }
 
             // Scrolls one row at a time so the selection stays in the TrayRows visible rows.
@@ -451,9 +451,9 @@ sealed class PuzzleTray
         {
             return false;
         }
-        for (int i = 0; i < GameManager.Origin.X; i++)
+        for (int i = 0; i < GameManager.GridSize.X; i++)
         {
-            for (int j = 0; j < GameManager.Origin.Y; j++)
+            for (int j = 0; j < GameManager.GridSize.Y; j++)
             {
                 if (!IsPieceAligned(i, j))
                 {

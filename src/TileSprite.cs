@@ -24,12 +24,12 @@ public sealed class TileSprite
 
         Int32 column = position.X;
         Int32 row = position.Y;
-        // With PuzzleOption 1 the source cell is rotated: column takes Y and row becomes Origin.X
+        // With PuzzleOption 1 the source cell is rotated: column takes Y and row becomes GridSize.X
         // - 1 - X.
         if (PuzzleScreen.CurrentPuzzle.PuzzleOption == 1)
         {
             column = position.Y;
-            row = GameManager.Origin.X - 1 - position.X;
+            row = GameManager.GridSize.X - 1 - position.X;
         }
 
         BlendingType = DrawingBlendingType.AlphaBlend;

@@ -311,7 +311,7 @@ public sealed class GameTests
     {
         OpenPuzzle(3);
         Assert.Equal(new Point(512, 512), LayerList.MaxSize);
-        Assert.Equal(new Point(2, 2), GameManager.Origin);
+        Assert.Equal(new Point(2, 2), GameManager.GridSize);
         Assert.NotNull(PuzzleScreen.PlayerAvatar);
         var board = Assert.IsType<RenderTarget2D>(PuzzleScreen.BoardTexture);
 

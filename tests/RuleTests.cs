@@ -120,9 +120,9 @@ public class TrayRuleTests
     {
         GameManager.ShuffleTiles = false;
         GameManager.ActivePlayer = PlayerIndex.One;
-        GameManager.Origin = new Point(width, height);
+        GameManager.GridSize = new Point(width, height);
         GameManager.DefaultTileSize = new Point(64, 64);
-        var saved = new SavedPuzzle("tray", GameManager.Origin);
+        var saved = new SavedPuzzle("tray", GameManager.GridSize);
         foreach (int id in placed)
             saved.Tiles[id / height][id % height] = id;
         PuzzleScreen.CurrentPuzzle = new PuzzleListItem
