@@ -45,7 +45,7 @@ sealed class PuzzleTray
             {
                 // Pieces already on the saved board are collected so they are not offered again in
                 // the tray.
-                List<int> alreadyPutawayComponents = new List<int>();
+                List<int> placedPieces = new List<int>();
                 for (int i = 0; i < GameManager.GridSize.X; i++)
                 {
                     for (int j = 0; j < GameManager.GridSize.Y; j++)
@@ -54,34 +54,34 @@ sealed class PuzzleTray
                         // a tile index.
                         if (PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[i][j] >= 0)
                         {
-                            alreadyPutawayComponents.Add(PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[i][j]);
+                            placedPieces.Add(PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[i][j]);
                         }
                     }
                 }
                 // Working copy of the tile list, so removing entries while drawing at random
                 // leaves PuzzleTiles intact.
-                List<TileSprite> temp = PuzzleScreen.PuzzleTiles.GetRange(0, PuzzleScreen.PuzzleTiles.Count);
-                while (temp.Count > 0)
+                List<TileSprite> remainingTiles = PuzzleScreen.PuzzleTiles.GetRange(0, PuzzleScreen.PuzzleTiles.Count);
+                while (remainingTiles.Count > 0)
                 {
-                    int i = RandomHelper.SharedRandom().Next(temp.Count);
+                    int i = RandomHelper.SharedRandom().Next(remainingTiles.Count);
                     // Each placed index cancels exactly one matching tile, so a duplicate index on
                     // the board removes only one copy from the tray.
-                    if (alreadyPutawayComponents.Contains(temp[i].Index))
+                    if (placedPieces.Contains(remainingTiles[i].Index))
                     {
-                        alreadyPutawayComponents.Remove(temp[i].Index);
+                        placedPieces.Remove(remainingTiles[i].Index);
                     }
                     else
                     {
-                        pendingPieces.Add(temp[i].Index);
+                        pendingPieces.Add(remainingTiles[i].Index);
                     }
-                    temp.RemoveAt(i);
+                    remainingTiles.RemoveAt(i);
                 }
             }
             scrollRow = 0;
             // Number of tray rows that can scroll past the visible rows: with 40 pieces,
             // TrayColumns 4 and TrayRows 8, that is ceil(40/4) - 8 = 2. It can go negative
             // when everything fits.
-            maxScrollRow = (int)Math.Ceiling((double)pendingPieces.Count / (double)HudPanel.TrayColumns) - HudPanel.TrayRows;
+            maxScrollRow = (int)Math.Ceiling((double)pendingPieces.Count / HudPanel.TrayColumns) - HudPanel.TrayRows;
         }
     }
 
@@ -89,7 +89,7 @@ sealed class PuzzleTray
     /// Loads the shared textures once for every instance; the tray textures are loaded only when
     /// ShuffleTiles is off, so Draw must not touch them in shuffle mode.
     /// </summary>
-    public static void LoadContent(Microsoft.Xna.Framework.Content.ContentManager assetManager, Microsoft.Xna.Framework.Graphics.SpriteFont spriteFont, GameConfig flatFogCache)
+    public static void LoadContent(Microsoft.Xna.Framework.Content.ContentManager assetManager, Microsoft.Xna.Framework.Graphics.SpriteFont spriteFont, GameConfig screenManager)
     {
         selectedSlotTexture = assetManager.Load<Texture2D>(ResourceStrings.GetString(-921619111));
         cursorTexture = assetManager.Load<Texture2D>(ResourceStrings.GetString(-921619134));
@@ -100,7 +100,7 @@ sealed class PuzzleTray
             scrollArrowTexture = assetManager.Load<Texture2D>(ResourceStrings.GetString(-921618953));
             containerTexture = assetManager.Load<Texture2D>(ResourceStrings.GetString(-921618989));
         }
-        config = flatFogCache;
+        config = screenManager;
         font = spriteFont;
     }
 
@@ -129,7 +129,7 @@ sealed class PuzzleTray
         {
             // Recomputed here rather than after each change, so the down arrow in Draw reflects at
             // most a one frame old count.
-            maxScrollRow = (int)Math.Ceiling((double)pendingPieces.Count / (double)HudPanel.TrayColumns) - HudPanel.TrayRows;
+            maxScrollRow = (int)Math.Ceiling((double)pendingPieces.Count / HudPanel.TrayColumns) - HudPanel.TrayRows;
             GamePadState gamePadState = GamePad.GetState(GameManager.ActivePlayer);
             if (gamePadState.Triggers.Left > 0)
             {
@@ -199,25 +199,25 @@ sealed class PuzzleTray
                 else if (input.WasButtonPressed(Buttons.LeftShoulder, player.Player) && PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y] >= 0)
                 {
                     // Like A, the shoulders do nothing on an empty cell.
-                    TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y]];
-                    transformableImageComponent.Rotation(transformableImageComponent.Rotation() - (float)(Math.PI * 0.50));
+                    TileSprite tile = PuzzleScreen.PuzzleTiles[PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y]];
+                    tile.Rotation(tile.Rotation() - MathHelper.PiOver2);
                     // Wraps the rotation a full turn so it stays within [-pi, pi]. The 0.10 slack absorbs
                     // float drift after repeated quarter turns, e.g. -pi/2 - pi/2 is about
                     // -3.1416, which is snapped to +pi.
-                    if (transformableImageComponent.Rotation() <= -((float)Math.PI - 0.10f))
+                    if (tile.Rotation() <= -(MathHelper.Pi - 0.10f))
                     {
-                        transformableImageComponent.Rotation(transformableImageComponent.Rotation() + (float)(Math.PI * 2));
+                        tile.Rotation(tile.Rotation() + MathHelper.TwoPi);
                     }
                     AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921618901));
                 }
                 else if (input.WasButtonPressed(Buttons.RightShoulder, player.Player) && PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y] >= 0)
                 {
-                    TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y]];
-                    transformableImageComponent.Rotation(transformableImageComponent.Rotation() + (float)(Math.PI * 0.50));
+                    TileSprite tile = PuzzleScreen.PuzzleTiles[PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y]];
+                    tile.Rotation(tile.Rotation() + MathHelper.PiOver2);
                     // Mirror of the left wrap: a value that reaches about +pi or past it turns back a full turn.
-                    if (transformableImageComponent.Rotation() >= (float)Math.PI - 0.10f)
+                    if (tile.Rotation() >= MathHelper.Pi - 0.10f)
                     {
-                        transformableImageComponent.Rotation(transformableImageComponent.Rotation() - (float)(Math.PI * 2));
+                        tile.Rotation(tile.Rotation() - MathHelper.TwoPi);
                     }
                     AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921618901));
                 }
@@ -287,8 +287,8 @@ sealed class PuzzleTray
                     selectedIndex = pendingPieces.Count - 1;
                 }
                 // A solved check follows every placement, because only A can complete the board.
-                bool toggleMusicHeavy = IsSolved();
-                if (toggleMusicHeavy)
+                bool solved = IsSolved();
+                if (solved)
                 {
                     PuzzleScreen.IsSolved = true;
                     PuzzleScreen.IsOverlayActive = true;
@@ -336,11 +336,11 @@ sealed class PuzzleTray
             {
                 if (selectedIndex >= 0 && selectedIndex < pendingPieces.Count)
                 {
-                    TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]];
-                    transformableImageComponent.Rotation(transformableImageComponent.Rotation() - (float)(Math.PI * 0.50));
-                    if (PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation() <= -((float)Math.PI - 0.10f))
+                    TileSprite tile = PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]];
+                    tile.Rotation(tile.Rotation() - MathHelper.PiOver2);
+                    if (PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation() <= -(MathHelper.Pi - 0.10f))
                     {
-                        PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation(PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation() + (float)(Math.PI * 2));
+                        PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation(PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation() + MathHelper.TwoPi);
                     }
                 }
                 AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921618901));
@@ -349,11 +349,11 @@ sealed class PuzzleTray
             {
                 if (selectedIndex >= 0 && selectedIndex < pendingPieces.Count)
                 {
-                    TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]];
-                    transformableImageComponent.Rotation(transformableImageComponent.Rotation() + (float)(Math.PI * 0.50));
-                    if (PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation() >= (float)Math.PI - 0.10f)
+                    TileSprite tile = PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]];
+                    tile.Rotation(tile.Rotation() + MathHelper.PiOver2);
+                    if (PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation() >= MathHelper.Pi - 0.10f)
                     {
-                        PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation(PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation() - (float)(Math.PI * 2));
+                        PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation(PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Rotation() - MathHelper.TwoPi);
                     }
                 }
                 AudioManager.PlaySound(SoundCategory.SFX, ResourceStrings.GetString(-921618901));
@@ -421,8 +421,8 @@ sealed class PuzzleTray
     /// </summary>
     public bool IsPieceAligned(int xIndex, int yIndex)
     {
-        int componentIndex = PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[xIndex][yIndex];
-        if (componentIndex < 0)
+        int tileIndex = PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[xIndex][yIndex];
+        if (tileIndex < 0)
         {
             return false;
         }
@@ -431,12 +431,12 @@ sealed class PuzzleTray
         // absolute value accepts +pi/2 and -pi/2.
         if (PuzzleScreen.CurrentPuzzle.PuzzleOption == 1)
         {
-            desiredOrientation = (float)(Math.PI * 0.50f);
+            desiredOrientation = MathHelper.PiOver2;
         }
-        if (Math.Abs(PuzzleScreen.PuzzleTiles[componentIndex].Rotation()) > desiredOrientation + 0.10f
-            || Math.Abs(PuzzleScreen.PuzzleTiles[componentIndex].Rotation()) < desiredOrientation - 0.10f
-            || PuzzleScreen.PuzzleTiles[componentIndex].GridPosition.X != xIndex
-            || PuzzleScreen.PuzzleTiles[componentIndex].GridPosition.Y != yIndex)
+        if (Math.Abs(PuzzleScreen.PuzzleTiles[tileIndex].Rotation()) > desiredOrientation + 0.10f
+            || Math.Abs(PuzzleScreen.PuzzleTiles[tileIndex].Rotation()) < desiredOrientation - 0.10f
+            || PuzzleScreen.PuzzleTiles[tileIndex].GridPosition.X != xIndex
+            || PuzzleScreen.PuzzleTiles[tileIndex].GridPosition.Y != yIndex)
         {
             return false;
         }
@@ -470,18 +470,18 @@ sealed class PuzzleTray
     /// </summary>
     public void Draw(float progress)
     {
-        float downLift = (float)Math.Pow(progress, 2);
-        float liftCount = 600f * downLift;
-        float fadeCount = 1 - progress;
+        float eased = (float)Math.Pow(progress, 2);
+        float dropOffset = 600f * eased;
+        float fadeAlpha = 1 - progress;
         foreach (PlayerSlot player in PuzzleScreen.PlayerCursors.Values)
         {
             // The cursor is scaled to 1.4 times the tile size so its frame shows around the tile.
-            DrawingManager.DrawOnLayer(new DrawRequest(cursorTexture, new Microsoft.Xna.Framework.Vector2(player.PreviousPosition.X * GameManager.DefaultTileSize.X, player.PreviousPosition.Y * GameManager.DefaultTileSize.Y + liftCount), new Microsoft.Xna.Framework.Vector2(0.50f), true, false, 0f, new Microsoft.Xna.Framework.Vector2((float)GameManager.DefaultTileSize.X / (float)cursorTexture.Width * 1.4f, (float)GameManager.DefaultTileSize.Y / (float)cursorTexture.Height * 1.4f), Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
+            DrawingManager.DrawOnLayer(new DrawRequest(cursorTexture, new Microsoft.Xna.Framework.Vector2(player.PreviousPosition.X * GameManager.DefaultTileSize.X, player.PreviousPosition.Y * GameManager.DefaultTileSize.Y + dropOffset), new Microsoft.Xna.Framework.Vector2(0.50f), true, false, 0f, new Microsoft.Xna.Framework.Vector2((float)GameManager.DefaultTileSize.X / (float)cursorTexture.Width * 1.4f, (float)GameManager.DefaultTileSize.Y / (float)cursorTexture.Height * 1.4f), Microsoft.Xna.Framework.Color.White * fadeAlpha), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
             if (GameManager.ShuffleTiles)
             {
                 if (player.IsActive)
                 {
-                    DrawingManager.DrawOnLayer(new DrawRequest(cursorTexture, new Microsoft.Xna.Framework.Vector2(player.Position.X * GameManager.DefaultTileSize.X, player.Position.Y * GameManager.DefaultTileSize.Y + liftCount), new Microsoft.Xna.Framework.Vector2(0.50f), true, false, 0f, new Microsoft.Xna.Framework.Vector2((float)GameManager.DefaultTileSize.X / (float)cursorTexture.Width * 1.4f, (float)GameManager.DefaultTileSize.Y / (float)cursorTexture.Height * 1.4f), Microsoft.Xna.Framework.Color.Red * fadeCount), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
+                    DrawingManager.DrawOnLayer(new DrawRequest(cursorTexture, new Microsoft.Xna.Framework.Vector2(player.Position.X * GameManager.DefaultTileSize.X, player.Position.Y * GameManager.DefaultTileSize.Y + dropOffset), new Microsoft.Xna.Framework.Vector2(0.50f), true, false, 0f, new Microsoft.Xna.Framework.Vector2((float)GameManager.DefaultTileSize.X / (float)cursorTexture.Width * 1.4f, (float)GameManager.DefaultTileSize.Y / (float)cursorTexture.Height * 1.4f), Microsoft.Xna.Framework.Color.Red * fadeAlpha), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
                 }
             }
             else
@@ -493,57 +493,57 @@ sealed class PuzzleTray
                     int idx = PuzzleScreen.CurrentPuzzle.SavedPuzzle.Tiles[player.PreviousPosition.X][player.PreviousPosition.Y];
                     if (idx >= 0)
                     {
-                        PuzzleScreen.PuzzleTiles[idx].Draw(new Microsoft.Xna.Framework.Vector2(player.PreviousPosition.X * GameManager.DefaultTileSize.X + GameManager.DefaultTileSize.X * 0.50f, player.PreviousPosition.Y * GameManager.DefaultTileSize.Y - GameManager.DefaultTileSize.Y * 0.50f + liftCount), 0.7f, 1f * fadeCount, 8, false);
+                        PuzzleScreen.PuzzleTiles[idx].Draw(new Microsoft.Xna.Framework.Vector2(player.PreviousPosition.X * GameManager.DefaultTileSize.X + GameManager.DefaultTileSize.X * 0.50f, player.PreviousPosition.Y * GameManager.DefaultTileSize.Y - GameManager.DefaultTileSize.Y * 0.50f + dropOffset), 0.7f, 1f * fadeAlpha, 8, false);
                     }
-                    PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Draw(new Microsoft.Xna.Framework.Vector2(player.PreviousPosition.X * GameManager.DefaultTileSize.X, player.PreviousPosition.Y * GameManager.DefaultTileSize.Y + liftCount), 1f, 1f * fadeCount, 8, false);
+                    PuzzleScreen.PuzzleTiles[pendingPieces[selectedIndex]].Draw(new Microsoft.Xna.Framework.Vector2(player.PreviousPosition.X * GameManager.DefaultTileSize.X, player.PreviousPosition.Y * GameManager.DefaultTileSize.Y + dropOffset), 1f, 1f * fadeAlpha, 8, false);
                 }
             }
         }
         if (!GameManager.ShuffleTiles)
         {
-            DrawingManager.DrawOnLayer(new DrawRequest(containerTexture, new Microsoft.Xna.Framework.Vector2(120, 50), Microsoft.Xna.Framework.Vector2.Zero, false, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
-            float transientSpacing = -5.0f;
+            DrawingManager.DrawOnLayer(new DrawRequest(containerTexture, new Microsoft.Xna.Framework.Vector2(120, 50), Microsoft.Xna.Framework.Vector2.Zero, false, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeAlpha), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
+            float slotSpacing = -5.0f;
             {
-                int componentsShown = 0;
-                foreach (int componentIndex in pendingPieces)
+                int piecesShown = 0;
+                foreach (int tileIndex in pendingPieces)
                 {
-                    TileSprite transformableImageComponent = PuzzleScreen.PuzzleTiles[componentIndex];
+                    TileSprite tile = PuzzleScreen.PuzzleTiles[tileIndex];
                     // Only the TrayRows rows from scrollRow down are drawn, but
-                    // componentsShown still counts every piece so the indices match selectedIndex.
-                    if (componentsShown >= scrollRow * HudPanel.TrayColumns && componentsShown - scrollRow * HudPanel.TrayColumns - HudPanel.TrayRows * HudPanel.TrayColumns < 0)
+                    // piecesShown still counts every piece so the indices match selectedIndex.
+                    if (piecesShown >= scrollRow * HudPanel.TrayColumns && piecesShown - scrollRow * HudPanel.TrayColumns - HudPanel.TrayRows * HudPanel.TrayColumns < 0)
                     {
                         // Slot grid offset: for relative slot k, the column is k % TrayColumns
                         // and the row is k / TrayColumns. The spacing is negative, so
                         // neighbouring slots overlap by 5 pixels.
-                        float xOffset = componentsShown - scrollRow * HudPanel.TrayColumns > 0 ? (slotTexture.Width + transientSpacing) * ((componentsShown - scrollRow * HudPanel.TrayColumns) % HudPanel.TrayColumns) : 0;
-                        float yOffset = componentsShown - scrollRow * HudPanel.TrayColumns > 0 ? (slotTexture.Height + transientSpacing) * ((int)((componentsShown - scrollRow * HudPanel.TrayColumns) / HudPanel.TrayColumns)) : 0;
-                        Microsoft.Xna.Framework.Vector2 slotPosition = HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(xOffset, yOffset + liftCount);
-                        if (componentsShown == selectedIndex)
+                        float xOffset = piecesShown - scrollRow * HudPanel.TrayColumns > 0 ? (slotTexture.Width + slotSpacing) * ((piecesShown - scrollRow * HudPanel.TrayColumns) % HudPanel.TrayColumns) : 0;
+                        float yOffset = piecesShown - scrollRow * HudPanel.TrayColumns > 0 ? (slotTexture.Height + slotSpacing) * ((int)((piecesShown - scrollRow * HudPanel.TrayColumns) / HudPanel.TrayColumns)) : 0;
+                        Microsoft.Xna.Framework.Vector2 slotPosition = HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(xOffset, yOffset + dropOffset);
+                        if (piecesShown == selectedIndex)
                         {
-                            DrawingManager.DrawOnLayer(new DrawRequest(selectedSlotTexture, slotPosition, new Microsoft.Xna.Framework.Vector2(0.50f), true, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
+                            DrawingManager.DrawOnLayer(new DrawRequest(selectedSlotTexture, slotPosition, new Microsoft.Xna.Framework.Vector2(0.50f), true, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeAlpha), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
                         }
                         else
                         {
-                            DrawingManager.DrawOnLayer(new DrawRequest(slotTexture, slotPosition, new Microsoft.Xna.Framework.Vector2(0.50f), true, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeCount), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
+                            DrawingManager.DrawOnLayer(new DrawRequest(slotTexture, slotPosition, new Microsoft.Xna.Framework.Vector2(0.50f), true, true, 0f, Microsoft.Xna.Framework.Vector2.One, Microsoft.Xna.Framework.Color.White * fadeAlpha), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
                         }
-                        if (transformableImageComponent != null)
+                        if (tile != null)
                         {
                             // The tile is scaled so its longer side matches HudSpacing.
                             float imageScale = HudPanel.HudSpacing / Math.Max(GameManager.DefaultTileSize.X, GameManager.DefaultTileSize.Y);
-                            transformableImageComponent.Draw(slotPosition, imageScale, fadeCount, HudPanel.HudLayer, true);
+                            tile.Draw(slotPosition, imageScale, fadeAlpha, HudPanel.HudLayer, true);
                         }
                     }
-                    componentsShown++;
+                    piecesShown++;
                 }
                 if (scrollRow > 0)
                 {
-                    DrawingManager.DrawOnLayer(new DrawRequest(scrollArrowTexture, HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(308, -10 + liftCount), true, null, 0, Microsoft.Xna.Framework.Vector2.One, new Microsoft.Xna.Framework.Vector2(1f), true, Microsoft.Xna.Framework.Color.White * fadeCount, false, false, null), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
+                    DrawingManager.DrawOnLayer(new DrawRequest(scrollArrowTexture, HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(308, -10 + dropOffset), true, null, 0, Microsoft.Xna.Framework.Vector2.One, new Microsoft.Xna.Framework.Vector2(1f), true, Microsoft.Xna.Framework.Color.White * fadeAlpha, false, false, null), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
                 }
                 // The down arrow appears while more rows remain below; a negative maxScrollRow
                 // hides it.
                 if (scrollRow < maxScrollRow)
                 {
-                    DrawingManager.DrawOnLayer(new DrawRequest(scrollArrowTexture, HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(308, 580 + liftCount), true, null, 0, Microsoft.Xna.Framework.Vector2.One, new Microsoft.Xna.Framework.Vector2(1f), true, Microsoft.Xna.Framework.Color.White * fadeCount, false, true, null), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
+                    DrawingManager.DrawOnLayer(new DrawRequest(scrollArrowTexture, HudPanel.HudPosition + new Microsoft.Xna.Framework.Vector2(308, 580 + dropOffset), true, null, 0, Microsoft.Xna.Framework.Vector2.One, new Microsoft.Xna.Framework.Vector2(1f), true, Microsoft.Xna.Framework.Color.White * fadeAlpha, false, true, null), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
                 }
             }
         }
