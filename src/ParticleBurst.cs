@@ -37,9 +37,9 @@ sealed class ParticleBurst
         return active;
     }
 
-    public void SetActive(bool within)
+    public void SetActive(bool value)
     {
-        active = within;
+        active = value;
     }
 
     public void Launch(Vector2 spawnLocation)
@@ -67,7 +67,7 @@ sealed class ParticleBurst
         riseProgress = 0f;
     }
 
-    public void Update2(float elapsed)
+    public void Update(float elapsed)
     {
         if (exploded)
         {
@@ -103,7 +103,7 @@ sealed class ParticleBurst
 
     }
 
-    public void Draw2(float progress)
+    public void Draw(float progress)
     {
         if (exploded)
         {

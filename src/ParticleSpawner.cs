@@ -54,7 +54,7 @@ public sealed class ParticleSpawner
         {
             if (particle.IsActive())
             {
-                particle.Update2(elapsed);
+                particle.Update(elapsed);
             }
         }
     }
@@ -66,7 +66,7 @@ public sealed class ParticleSpawner
         {
             if (particle.IsActive())
             {
-                particle.Draw2(progress);
+                particle.Draw(progress);
             }
         }
     }
