@@ -68,9 +68,9 @@ public sealed class AudioManager : GameComponent
         return listener;
     }
 
-    public static void SetListener(AudioListener aL)
+    public static void SetListener(AudioListener value)
     {
-        listener = aL;
+        listener = value;
     }
 
     public static void Initialize(Game game, string filename)
@@ -98,21 +98,21 @@ public sealed class AudioManager : GameComponent
     /// <summary>
     /// Disposes the category's banks and removes their entries.
     /// </summary>
-    public static void UnloadBank(SoundCategory qType)
+    public static void UnloadBank(SoundCategory category)
     {
-        if (instance.soundBanks.ContainsKey((int)qType))
+        if (instance.soundBanks.ContainsKey((int)category))
         {
-            instance.soundBanks[(int)qType].Dispose();
-            instance.soundBanks.Remove((int)qType);
+            instance.soundBanks[(int)category].Dispose();
+            instance.soundBanks.Remove((int)category);
         }
-        if (instance.waveBanks.ContainsKey((int)qType))
+        if (instance.waveBanks.ContainsKey((int)category))
         {
-            instance.waveBanks[(int)qType].Dispose();
-            instance.waveBanks.Remove((int)qType);
+            instance.waveBanks[(int)category].Dispose();
+            instance.waveBanks.Remove((int)category);
         }
     }
 
-    public static void LoadBank(SoundCategory qType)
+    public static void LoadBank(SoundCategory category)
     {
         // Bank file names are built from a shared prefix, the category name, and an extension for
         // each bank type. A category that is already loaded is skipped, and so is every one when
@@ -121,39 +121,39 @@ public sealed class AudioManager : GameComponent
         {
             return;
         }
-        if (!instance.soundBanks.ContainsKey((int)qType))
+        if (!instance.soundBanks.ContainsKey((int)category))
         {
-            instance.soundBanks.Add((int)qType, new SoundBank(instance.audioEngine, ResourceStrings.GetString(-921618877) + qType.ToString() + ResourceStrings.GetString(-921618762)));
+            instance.soundBanks.Add((int)category, new SoundBank(instance.audioEngine, ResourceStrings.GetString(-921618877) + category.ToString() + ResourceStrings.GetString(-921618762)));
         }
-        if (!instance.waveBanks.ContainsKey((int)qType))
+        if (!instance.waveBanks.ContainsKey((int)category))
         {
-            instance.waveBanks.Add((int)qType, new WaveBank(instance.audioEngine, ResourceStrings.GetString(-921618877) + qType.ToString() + ResourceStrings.GetString(-921618781)));
+            instance.waveBanks.Add((int)category, new WaveBank(instance.audioEngine, ResourceStrings.GetString(-921618877) + category.ToString() + ResourceStrings.GetString(-921618781)));
         }
     }
 
-    public static Cue GetCue2(SoundCategory qType, string cueName)
+    public static Cue GetCue(SoundCategory category, string cueName)
     {
         // A category that was never loaded, or was unloaded, gives no cue.
         if (instance == null || instance.audioEngine == null ||
-            !instance.soundBanks.ContainsKey((int)qType) ||
-            !instance.waveBanks.ContainsKey((int)qType))
+            !instance.soundBanks.ContainsKey((int)category) ||
+            !instance.waveBanks.ContainsKey((int)category))
         {
             return null;
         }
-        return instance.soundBanks[(int)qType].GetCue(cueName);
+        return instance.soundBanks[(int)category].GetCue(cueName);
     }
 
-    public static void PlaySound(SoundCategory qType, string cueName)
+    public static void PlaySound(SoundCategory category, string cueName)
     {
         if (instance != null && instance.audioEngine != null &&
-            instance.soundBanks.ContainsKey((int)qType) &&
-            instance.waveBanks.ContainsKey((int)qType))
+            instance.soundBanks.ContainsKey((int)category) &&
+            instance.waveBanks.ContainsKey((int)category))
         {
-            instance.soundBanks[(int)qType].PlayCue(cueName);
+            instance.soundBanks[(int)category].PlayCue(cueName);
         }
     }
 
-    public static void PlaySoundAt(SoundCategory qType, string cueName, Vector2 position, Vector2 velocity)
+    public static void PlaySoundAt(SoundCategory category, string cueName, Vector2 position, Vector2 velocity)
     {
         // Sounds more than 1000 units from the listener in the XY plane are not played at all.
         if (Vector2.Distance(new Vector2(listener.Position.X, listener.Position.Y), position) > 1000)
@@ -166,40 +166,40 @@ public sealed class AudioManager : GameComponent
         emitter.Up = Vector3.Zero;
         emitter.Velocity = new Vector3(velocity, 0);
 
-        instance.soundBanks[(int)qType].PlayCue(cueName, listener, emitter);
+        instance.soundBanks[(int)category].PlayCue(cueName, listener, emitter);
     }
 
     /// <summary>
     /// Returns the cue so callers can control it; the entry is kept and its 3D position reapplied
     /// each frame until it stops.
     /// </summary>
-    public static Cue PlayCueAt(SoundCategory qType, string cueName, Vector2 position, Vector2 velocity)
+    public static Cue PlayCueAt(SoundCategory category, string cueName, Vector2 position, Vector2 velocity)
     {
         if (Vector2.Distance(new Vector2(listener.Position.X, listener.Position.Y), position) > 1000)
         {
             return null;
         }
-        ActiveCue vEntry;
+        ActiveCue entry;
         // Entries are recycled through cuePool to avoid allocating one per sound.
         if (cuePool.Count > 0)
         {
-            vEntry = cuePool.Pop();
+            entry = cuePool.Pop();
 
         }
         else
         {
-            vEntry = new ActiveCue();
+            entry = new ActiveCue();
         }
 
-        vEntry.Cue = instance.soundBanks[(int)qType].GetCue(cueName);
-        vEntry.Position = new Vector3(position, 0);
-        vEntry.Velocity = new Vector3(velocity, 0);
-        ApplyPosition(vEntry);
+        entry.Cue = instance.soundBanks[(int)category].GetCue(cueName);
+        entry.Position = new Vector3(position, 0);
+        entry.Velocity = new Vector3(velocity, 0);
+        ApplyPosition(entry);
 
-        vEntry.Cue.Play();
+        entry.Cue.Play();
 
-        activeCues.Add(vEntry);
-        return vEntry.Cue;
+        activeCues.Add(entry);
+        return entry.Cue;
     }
 
     public override void Update(GameTime gameTime)
@@ -209,16 +209,16 @@ public sealed class AudioManager : GameComponent
         // slot and is not skipped.
         while (cueIndex < activeCues.Count)
         {
-            ActiveCue vEntry = activeCues[cueIndex];
-            if (vEntry.Cue.IsStopped)
+            ActiveCue entry = activeCues[cueIndex];
+            if (entry.Cue.IsStopped)
             {
-                vEntry.Cue.Dispose();
-                cuePool.Push(vEntry);
+                entry.Cue.Dispose();
+                cuePool.Push(entry);
                 activeCues.RemoveAt(cueIndex);
             }
             else
             {
-                ApplyPosition(vEntry);
+                ApplyPosition(entry);
                 cueIndex++;
             }
         }
@@ -264,13 +264,13 @@ public sealed class AudioManager : GameComponent
     /// <summary>
     /// One shared emitter is reused for every cue, and Apply3D takes its values at call time.
     /// </summary>
-    private static void ApplyPosition(ActiveCue vEntry)
+    private static void ApplyPosition(ActiveCue entry)
     {
-        emitter.Position = vEntry.Position;
+        emitter.Position = entry.Position;
         emitter.Forward = Vector3.Zero;
         emitter.Up = Vector3.Zero;
-        emitter.Velocity = vEntry.Velocity;
+        emitter.Velocity = entry.Velocity;
 
-        vEntry.Cue.Apply3D(listener, emitter);
+        entry.Cue.Apply3D(listener, emitter);
     }
 }
