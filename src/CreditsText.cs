@@ -9,7 +9,7 @@ internal sealed class CreditsText
 	/// Static fields resolve their strings once, when the class is first used.
 	/// </summary>
 	public static string CreditsTitle = ResourceStrings.GetString(-921619546);
-    public static string[] CreditsHeadings = new string[] 
+    public static string[] SongNames = new string[] 
     {
         ResourceStrings.GetString(-921619569),
         ResourceStrings.GetString(-921619462)

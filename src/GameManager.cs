@@ -471,17 +471,17 @@ public sealed class GameManager : GameComponent
     private void PlayRandomSong()
     {
         isLoadingSong = true;
-        int songIndex = RandomHelper.SharedRandom().Next(0, CreditsText.CreditsHeadings.Length);
+        int songIndex = RandomHelper.SharedRandom().Next(0, CreditsText.SongNames.Length);
         // Rerolls up to 15 times to avoid repeating the last song; with only one song the loop
         // simply ends.
         for (int attempts = 15; lastSongIndex == songIndex && attempts > 0; attempts--)
         {
-            songIndex = RandomHelper.SharedRandom().Next(0, CreditsText.CreditsHeadings.Length);
+            songIndex = RandomHelper.SharedRandom().Next(0, CreditsText.SongNames.Length);
         }
         lastSongIndex = songIndex;
         try
         {
-            currentSong = contentManager.Load<Song>(ResourceStrings.GetString(-921619744) + CreditsText.CreditsHeadings[songIndex]);
+            currentSong = contentManager.Load<Song>(ResourceStrings.GetString(-921619744) + CreditsText.SongNames[songIndex]);
         }
         catch (NoAudioHardwareException)
         {

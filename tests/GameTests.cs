@@ -345,7 +345,7 @@ public sealed class GameTests
     {
         StartAtMainMenu();
         f.StepUntil(() => MediaPlayer.State == MediaState.Playing, 0f);
-        Assert.Contains(MediaPlayer.Queue.ActiveSong.Name, CreditsText.CreditsHeadings.Select(heading => ResourceStrings.GetString(-921619744) + heading));
+        Assert.Contains(MediaPlayer.Queue.ActiveSong.Name, CreditsText.SongNames.Select(name => ResourceStrings.GetString(-921619744) + name));
 
         f.Run(() =>
         {
