@@ -1,15 +1,6 @@
 using Microsoft.Xna.Framework;
 
 
-/// <summary>
-/// Shared cloning contract used by the puzzle list types.
-/// </summary>
-[System.Runtime.InteropServices.ComVisible(true)]
-public interface ICopyable
-{
-    object Clone();
-}
-
 public enum SoundCategory
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
@@ -12,7 +13,7 @@ namespace Arranger
         /// <summary>
         /// Catalogue of puzzles read from StoneSurgeryList.xml in the content root.
         /// </summary>
-        public class PuzzleList: ICopyable
+        public class PuzzleList: ICloneable
         {
             private List<PuzzleListItem> puzzleItems;
 
@@ -96,7 +97,7 @@ namespace Arranger
         /// <summary>
         /// One catalogue entry; every field except ThumbTexture and SavedPuzzle comes from the XML.
         /// </summary>
-        public class PuzzleListItem : ICopyable
+        public class PuzzleListItem : ICloneable
     {
         /// <summary>
         /// Also used as the folder and asset name of the thumbnail, as in Puzzles/Name/Name.
