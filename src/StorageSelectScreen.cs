@@ -150,25 +150,25 @@ internal sealed class StorageSelectScreen : GameScreen
 	
 	public override void Draw(float elapsed)
 	{
-		if ((int)this.ScreenState == 0)
+		if (this.ScreenState == ScreenState.TransitionIn)
 		{
-			DrawingManager.DrawFilledRectangle(1, Vector2.Zero, new Vector2(GameManager.ScreenSize.X, GameManager.ScreenSize.Y), new Color(1f, 1f, 1f), true, (DrawingBlendingType)2);
+			DrawingManager.DrawFilledRectangle(1, Vector2.Zero, new Vector2(GameManager.ScreenSize.X, GameManager.ScreenSize.Y), new Color(1f, 1f, 1f), true, DrawingBlendingType.AlphaBlend);
 		}
-		var scale = 0f;
+		var alpha = 0f;
 		if (waitingForStorage)
 		{
-			scale = fadeIn;
+			alpha = fadeIn;
 		}
 		else
 		{
 			// Once storage is chosen the logo fades with the outgoing transition, clamped to 0..1.
-			scale = MathHelper.Clamp(fadeIn * (1f - TransitionPosition), 0f, 1f);
+			alpha = MathHelper.Clamp(fadeIn * (1f - TransitionPosition), 0f, 1f);
 		}
-		DrawingManager.DrawFilledRectangle(1, new Rectangle(0, 0, GameManager.ScreenSize.X, GameManager.ScreenSize.Y), new Color(45, 79, 127) * this.TransitionAlpha, true, (DrawingBlendingType)2);
-		DrawingManager.DrawOnLayer(new DrawRequest(ScreenManager.SpinnerTexture, new Vector2(937f, 211f), new Vector2(0.5f), true, true, MainGame.AnimationTime, Vector2.One, Color.White * this.TransitionAlpha), 1, (DrawingBlendingType)2);
-		DrawingManager.DrawOnLayer(new DrawRequest(ScreenManager.EmblemTexture, new Vector2(936f, 441f), new Vector2(0.5f), true, true, 0f, Vector2.One, Color.White * this.TransitionAlpha), 1, (DrawingBlendingType)2);
-		var tint = new Color(1f, 1f, 1f) * scale;
-		DrawingManager.DrawOnHudLayer(logoTexture, center, null, tint, 0f, new Vector2((float)(int)((float)logoTexture.Width * 0.5f), (float)(int)((float)logoTexture.Height * 0.5f)), GameManager.ScaleFactor, SpriteEffects.None, 0f, 1);
+		DrawingManager.DrawFilledRectangle(1, new Rectangle(0, 0, GameManager.ScreenSize.X, GameManager.ScreenSize.Y), new Color(45, 79, 127) * this.TransitionAlpha, true, DrawingBlendingType.AlphaBlend);
+		DrawingManager.DrawOnLayer(new DrawRequest(ScreenManager.SpinnerTexture, new Vector2(937f, 211f), new Vector2(0.5f), true, true, MainGame.AnimationTime, Vector2.One, Color.White * this.TransitionAlpha), 1, DrawingBlendingType.AlphaBlend);
+		DrawingManager.DrawOnLayer(new DrawRequest(ScreenManager.EmblemTexture, new Vector2(936f, 441f), new Vector2(0.5f), true, true, 0f, Vector2.One, Color.White * this.TransitionAlpha), 1, DrawingBlendingType.AlphaBlend);
+		var tint = new Color(1f, 1f, 1f) * alpha;
+		DrawingManager.DrawOnHudLayer(logoTexture, center, null, tint, 0f, new Vector2((int)(logoTexture.Width * 0.5f), (int)(logoTexture.Height * 0.5f)), GameManager.ScaleFactor, SpriteEffects.None, 0f, 1);
 		if (!selectingDevice && !exitRequested && (GameManager.IsLoaded || GameManager.IsDebugMode))
 		{
 			DrawingManager.DrawOnHudLayer(promptTexture, new Vector2((float)GameManager.ScreenSize.X - (250f + (float)promptTexture.Width) * GameManager.ScaleFactor, (float)GameManager.ScreenSize.Y - (100f + (float)promptTexture.Height) * GameManager.ScaleFactor), null, tint, 0f, Vector2.Zero, GameManager.ScaleFactor, SpriteEffects.None, 0f, 1);
@@ -212,7 +212,6 @@ internal sealed class StorageSelectScreen : GameScreen
 		// accepted.
 		BackgroundScreen.IsActive = false;
 		ScreenManager.AddScreen(new MainMenuScreen());
-		_ = GameManager.HasSaveFile;
 		exitRequested = true;
 	}
 	
