@@ -39,7 +39,7 @@ internal sealed class PuzzleScreen : GameScreen
 
     RenderTarget2D renderTarget;
 
-    bool isPatterned = false;
+    bool isLayered = false;
     LayerList layers;
     float screenShowTimer;
     public static bool IsOverlayActive;
@@ -445,20 +445,20 @@ internal sealed class PuzzleScreen : GameScreen
                         {
                             // Each axis moves at most six tiles per second and is clamped to the
                             // target, so the camera never overshoots.
-                            MainCamera.PositionX = (float)Math.Max(offsetToPos.X, MainCamera.Position.X - (timeElapsed * GameManager.DefaultTileSize.X * 6));
+                            MainCamera.PositionX = Math.Max(offsetToPos.X, MainCamera.Position.X - (timeElapsed * GameManager.DefaultTileSize.X * 6));
                         }
                         else if (MainCamera.Position.X < offsetToPos.X)
                         {
-                            MainCamera.PositionX = (float)Math.Min(offsetToPos.X, MainCamera.Position.X + (timeElapsed * GameManager.DefaultTileSize.X * 6));
+                            MainCamera.PositionX = Math.Min(offsetToPos.X, MainCamera.Position.X + (timeElapsed * GameManager.DefaultTileSize.X * 6));
                         }
 
                         if (MainCamera.Position.Y > offsetToPos.Y)
                         {
-                            MainCamera.PositionY = (float)Math.Max(offsetToPos.Y, MainCamera.Position.Y - (timeElapsed * GameManager.DefaultTileSize.Y * 6));
+                            MainCamera.PositionY = Math.Max(offsetToPos.Y, MainCamera.Position.Y - (timeElapsed * GameManager.DefaultTileSize.Y * 6));
                         }
                         else if (MainCamera.Position.Y < offsetToPos.Y)
                         {
-                            MainCamera.PositionY = (float)Math.Min(offsetToPos.Y, MainCamera.Position.Y + (timeElapsed * GameManager.DefaultTileSize.Y * 6));
+                            MainCamera.PositionY = Math.Min(offsetToPos.Y, MainCamera.Position.Y + (timeElapsed * GameManager.DefaultTileSize.Y * 6));
                         }
 
 
@@ -524,19 +524,19 @@ internal sealed class PuzzleScreen : GameScreen
 
                                     if (MainCamera.Position.X > (puzzleWidth * 0.5f - (GameManager.DefaultTileSize.X * 0.5f)))
                                     {
-                                        MainCamera.PositionX = (float)Math.Max((puzzleWidth * 0.5f - (GameManager.DefaultTileSize.X * 0.5f)), MainCamera.Position.X - (timeElapsed * speed));
+                                        MainCamera.PositionX = Math.Max((puzzleWidth * 0.5f - (GameManager.DefaultTileSize.X * 0.5f)), MainCamera.Position.X - (timeElapsed * speed));
                                     }
                                     if (MainCamera.Position.X < (puzzleWidth * 0.5f - (GameManager.DefaultTileSize.X * 0.5f)))
                                     {
-                                        MainCamera.PositionX = (float)Math.Min((puzzleWidth * 0.5f - (GameManager.DefaultTileSize.X * 0.5f)), MainCamera.Position.X + (timeElapsed * speed));
+                                        MainCamera.PositionX = Math.Min((puzzleWidth * 0.5f - (GameManager.DefaultTileSize.X * 0.5f)), MainCamera.Position.X + (timeElapsed * speed));
                                     }
                                     if (MainCamera.Position.Y > (puzzleHeight * 0.5f - (GameManager.DefaultTileSize.Y * 0.5f)))
                                     {
-                                        MainCamera.PositionY = (float)Math.Max((puzzleHeight * 0.5f - (GameManager.DefaultTileSize.Y * 0.5f)), MainCamera.Position.Y - (timeElapsed * speed));
+                                        MainCamera.PositionY = Math.Max((puzzleHeight * 0.5f - (GameManager.DefaultTileSize.Y * 0.5f)), MainCamera.Position.Y - (timeElapsed * speed));
                                     }
                                     if (MainCamera.Position.Y < (puzzleHeight * 0.5f - (GameManager.DefaultTileSize.Y * 0.5f)))
                                     {
-                                        MainCamera.PositionY = (float)Math.Min((puzzleHeight * 0.5f - (GameManager.DefaultTileSize.Y * 0.5f)), MainCamera.Position.Y + (timeElapsed * speed));
+                                        MainCamera.PositionY = Math.Min((puzzleHeight * 0.5f - (GameManager.DefaultTileSize.Y * 0.5f)), MainCamera.Position.Y + (timeElapsed * speed));
                                     }
 
 
@@ -573,9 +573,9 @@ internal sealed class PuzzleScreen : GameScreen
                                 // width and of the screen height. The smaller one is used so the
                                 // whole board fits. A 1600x900 puzzle on 1280x720 gives 0.72 for
                                 // both.
-                                float minZoom = (float)(GameManager.ScreenSize.X * 0.9f) / (float)puzzleWidth;
-                                float maxZoom = (float)(GameManager.ScreenSize.Y * 0.9f) / (float)puzzleHeight;
-                                float targetZoom = Math.Min((float)minZoom, (float)maxZoom);
+                                float widthZoom = GameManager.ScreenSize.X * 0.9f / puzzleWidth;
+                                float heightZoom = GameManager.ScreenSize.Y * 0.9f / puzzleHeight;
+                                float targetZoom = Math.Min(widthZoom, heightZoom);
                                 if (MainCamera.Zoom.X > targetZoom)
                                 {
 
@@ -598,7 +598,7 @@ internal sealed class PuzzleScreen : GameScreen
 
                         // The countdown floors at exactly 0 because the idle checks compare it
                         // with 0f.
-                        zoomTimer = (float)Math.Max(0f, (zoomTimer - timeElapsed));
+                        zoomTimer = Math.Max(0f, (zoomTimer - timeElapsed));
 
 
 
@@ -739,7 +739,7 @@ internal sealed class PuzzleScreen : GameScreen
     {
 
 
-        if (isPatterned)
+        if (isLayered)
         {
             if (PlayerAvatar != null)
             {
@@ -779,8 +779,8 @@ internal sealed class PuzzleScreen : GameScreen
 
         // The squared transition position slides the board down by up to 600 px. At a transition
         // position of 0.5 the offset is 150 px.
-        float screenAR = (float)Math.Pow(TransitionPosition, 2);
-        float boxHeight = 600 * screenAR;
+        float eased = (float)Math.Pow(TransitionPosition, 2);
+        float dropOffset = 600 * eased;
 
 
 
@@ -791,7 +791,7 @@ internal sealed class PuzzleScreen : GameScreen
 
         // The visible board area is clipped to the board bounds. The rectangle is built as left,
         // top, right, bottom.
-        Rectangle drawRectangle = new Rectangle((int)Math.Max(-(GameManager.DefaultTileSize.X / 2), MainCamera.Position.X - GameManager.ScreenSize.X / 2 / MainCamera.Zoom.X), (int)(Math.Max(-(GameManager.DefaultTileSize.Y / 2), MainCamera.Position.Y - GameManager.ScreenSize.Y / 2 / MainCamera.Zoom.Y) + boxHeight),
+        Rectangle drawRectangle = new Rectangle((int)Math.Max(-(GameManager.DefaultTileSize.X / 2), MainCamera.Position.X - GameManager.ScreenSize.X / 2 / MainCamera.Zoom.X), (int)(Math.Max(-(GameManager.DefaultTileSize.Y / 2), MainCamera.Position.Y - GameManager.ScreenSize.Y / 2 / MainCamera.Zoom.Y) + dropOffset),
 
         (int)Math.Min(GameManager.GridSize.X * GameManager.DefaultTileSize.X - GameManager.DefaultTileSize.X / 2, MainCamera.Position.X + GameManager.ScreenSize.X / 2 / MainCamera.Zoom.X + GameManager.DefaultTileSize.X / 2),
         (int)Math.Min(GameManager.GridSize.Y * GameManager.DefaultTileSize.Y - GameManager.DefaultTileSize.Y / 2, MainCamera.Position.Y + GameManager.ScreenSize.Y / 2 / MainCamera.Zoom.Y + GameManager.DefaultTileSize.Y / 2)
@@ -808,7 +808,7 @@ internal sealed class PuzzleScreen : GameScreen
 
 
 
-        Rectangle outlineBox = new Rectangle(-(GameManager.DefaultTileSize.X / 2), (int)(-(GameManager.DefaultTileSize.Y / 2) + boxHeight), GameManager.GridSize.X * GameManager.DefaultTileSize.X - GameManager.DefaultTileSize.X / 2, GameManager.GridSize.Y * GameManager.DefaultTileSize.Y - GameManager.DefaultTileSize.Y / 2);
+        Rectangle outlineBox = new Rectangle(-(GameManager.DefaultTileSize.X / 2), (int)(-(GameManager.DefaultTileSize.Y / 2) + dropOffset), GameManager.GridSize.X * GameManager.DefaultTileSize.X - GameManager.DefaultTileSize.X / 2, GameManager.GridSize.Y * GameManager.DefaultTileSize.Y - GameManager.DefaultTileSize.Y / 2);
 
 
         // The outline box is converted from right and bottom to width and height in the same way.
@@ -840,7 +840,7 @@ internal sealed class PuzzleScreen : GameScreen
             if (x > 0)
             {
                 // Dividing by the zoom keeps grid lines about 2 screen pixels thick at any zoom.
-                lineRect = new Rectangle((x * GameManager.DefaultTileSize.X) - (GameManager.DefaultTileSize.X / 2) - (int)(1 / MainCamera.Zoom.X), drawRectangle.Y, (int)((float)2 / MainCamera.Zoom.X), drawRectangle.Height);
+                lineRect = new Rectangle((x * GameManager.DefaultTileSize.X) - (GameManager.DefaultTileSize.X / 2) - (int)(1 / MainCamera.Zoom.X), drawRectangle.Y, (int)(2 / MainCamera.Zoom.X), drawRectangle.Height);
                 DrawingManager.DrawFilledRectangle(9, lineRect, Microsoft.Xna.Framework.Color.DarkGray * TransitionAlpha, false, DrawingBlendingType.AlphaBlend);
             }
 
@@ -850,7 +850,7 @@ internal sealed class PuzzleScreen : GameScreen
 
                 if (y > 0)
                 {
-                    lineRect = new Rectangle(drawRectangle.X, (y * GameManager.DefaultTileSize.Y) - (GameManager.DefaultTileSize.Y / 2) - (int)(1 / MainCamera.Zoom.Y) + (int)boxHeight, drawRectangle.Width, (int)((float)2 / MainCamera.Zoom.Y));
+                    lineRect = new Rectangle(drawRectangle.X, (y * GameManager.DefaultTileSize.Y) - (GameManager.DefaultTileSize.Y / 2) - (int)(1 / MainCamera.Zoom.Y) + (int)dropOffset, drawRectangle.Width, (int)(2 / MainCamera.Zoom.Y));
                     DrawingManager.DrawFilledRectangle(9, lineRect, Microsoft.Xna.Framework.Color.DarkGray * TransitionAlpha, false, DrawingBlendingType.AlphaBlend);
                 }
 
@@ -860,7 +860,7 @@ internal sealed class PuzzleScreen : GameScreen
                 {
                     TileSprite tile = PuzzleTiles[tileIndex];
 
-                    tile.Draw(new Vector2(x * GameManager.DefaultTileSize.X, (y * GameManager.DefaultTileSize.Y) + boxHeight), 1, 1, 8, false);
+                    tile.Draw(new Vector2(x * GameManager.DefaultTileSize.X, (y * GameManager.DefaultTileSize.Y) + dropOffset), 1, 1, 8, false);
 
 
                 }
@@ -878,8 +878,8 @@ internal sealed class PuzzleScreen : GameScreen
 
 
             // The pulse runs from 0 to 2, so the highlight alpha ranges from 0.1 to 0.4.
-            float pulseAlpha = (float)Math.Sin((float)((GameManager.SessionTime * 6))) + 1;
-            float targetRotationalAlpha = MathHelper.Clamp(0.1f + (pulseAlpha * 0.05f * 3), 0, 1);
+            float pulseAlpha = (float)Math.Sin(GameManager.SessionTime * 6) + 1;
+            float highlightAlpha = MathHelper.Clamp(0.1f + (pulseAlpha * 0.05f * 3), 0, 1);
 
 
             for (int x = 0; x < GameManager.GridSize.X; x++)
@@ -898,7 +898,7 @@ internal sealed class PuzzleScreen : GameScreen
                         {
                             Rectangle outlineRect = new Rectangle((int)((x * GameManager.DefaultTileSize.X) - (GameManager.DefaultTileSize.X * 0.5f)), (int)((y * GameManager.DefaultTileSize.Y) - (GameManager.DefaultTileSize.Y * 0.5f)), GameManager.DefaultTileSize.X, GameManager.DefaultTileSize.Y);
 
-                            DrawingManager.DrawFilledRectangle(7, outlineRect, Microsoft.Xna.Framework.Color.Red * targetRotationalAlpha * glowIn * TransitionAlpha, false, DrawingBlendingType.AlphaBlend);
+                            DrawingManager.DrawFilledRectangle(7, outlineRect, Microsoft.Xna.Framework.Color.Red * highlightAlpha * glowIn * TransitionAlpha, false, DrawingBlendingType.AlphaBlend);
 
                         }
 
@@ -929,7 +929,7 @@ internal sealed class PuzzleScreen : GameScreen
         }
         else
         {
-            DrawingManager.DrawOnLayer(new DrawRequest(starTexture, new Vector2(1020, 610 + boxHeight), Vector2.Zero, false, true, 0, Vector2.One, Microsoft.Xna.Framework.Color.White * TransitionAlpha), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
+            DrawingManager.DrawOnLayer(new DrawRequest(starTexture, new Vector2(1020, 610 + dropOffset), Vector2.Zero, false, true, 0, Vector2.One, Microsoft.Xna.Framework.Color.White * TransitionAlpha), HudPanel.HudLayer, DrawingBlendingType.AlphaBlend);
 
 
         }
@@ -1013,7 +1013,7 @@ internal sealed class PuzzleScreen : GameScreen
 
         if (CurrentPuzzle.Textures != null && CurrentPuzzle.Textures.Length > 0)
         {
-            isPatterned = true;
+            isLayered = true;
         }
         else
         {
@@ -1021,7 +1021,7 @@ internal sealed class PuzzleScreen : GameScreen
             BoardTexture = ScreenManager.Content.Load<Texture2D>(ResourceStrings.GetString(-921618377) + CurrentPuzzle.Name);
         }
 
-        if (isPatterned)
+        if (isLayered)
         {
             layers = new LayerList(CurrentPuzzle.Textures, ScreenManager.Content);
 
@@ -1030,7 +1030,7 @@ internal sealed class PuzzleScreen : GameScreen
                 PlayerAvatar = new Avatar(GameManager.ActivePlayer, new Point(525, 682), true);
             }
 
-            // A patterned puzzle draws its layers into this render target in PreRender, and the
+            // A layered puzzle draws its layers into this render target in PreRender, and the
             // target itself becomes the board texture.
             renderTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, LayerList.MaxSize.X, LayerList.MaxSize.Y, false, SurfaceFormat.Color, DepthFormat.Depth24, 0, RenderTargetUsage.DiscardContents);
             BoardTexture = renderTarget;
