@@ -111,9 +111,9 @@ sealed class CreditsScreen : GameScreen
         Vector2 strPos = new Vector2(150, GameManager.ScreenSize.Y - 100);
         DrawingManager.DrawOnHudLayer(ScreenManager.ButtonBTexture, strPos, null, Color.White * TransitionAlpha, 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
 
-        string on = ResourceStrings.GetString(-921619137);
+        string prompt = ResourceStrings.GetString(-921619137);
         strPos.X += (ScreenManager.ButtonBTexture.Width * 1.0f) + 10;
         strPos.Y = strPos.Y + 5;
-        DrawingManager.DrawOnHudLayer(ScreenManager.Font, on, strPos, Color.Black * TransitionAlpha, 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
+        DrawingManager.DrawOnHudLayer(ScreenManager.Font, prompt, strPos, Color.Black * TransitionAlpha, 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
    }
 }

@@ -114,9 +114,9 @@ public sealed class MainMenuScreen : MenuScreen
 
     protected void ConfirmExit(object sender, PlayerIndexEventArgs e)
     {
-        MessageBoxScreen con = new MessageBoxScreen(string.Empty, ResourceStrings.GetString(-921618503), (int)e.GetPlayerIndex(), true);
-        con.SubscribeAccepted(ExitGame);
-        ScreenManager.AddScreen(con);
+        MessageBoxScreen confirmBox = new MessageBoxScreen(string.Empty, ResourceStrings.GetString(-921618503), (int)e.GetPlayerIndex(), true);
+        confirmBox.SubscribeAccepted(ExitGame);
+        ScreenManager.AddScreen(confirmBox);
     }
 
     protected void ExitGame(object sender, PlayerIndexEventArgs e)
@@ -170,11 +170,11 @@ public sealed class MainMenuScreen : MenuScreen
 			Vector2 strPos = new Vector2(120, GameManager.ScreenSize.Y - 130);
 			DrawingManager.DrawOnHudLayer(ScreenManager.ButtonXTexture, strPos, null, Color.White * TransitionAlpha, 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
 
-	        var on = ResourceStrings.GetString(-921618531);
+	        var prompt = ResourceStrings.GetString(-921618531);
 	        strPos.X += (ScreenManager.ButtonXTexture.Width * 1.0f) + 10;
 	        strPos.Y = strPos.Y + 5;
 
-	        DrawingManager.DrawOnHudLayer(ScreenManager.Font, on, new Vector2(strPos.X + 2, strPos.Y + 2), new Color(0, 0, 0) * TransitionAlpha, 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
+	        DrawingManager.DrawOnHudLayer(ScreenManager.Font, prompt, new Vector2(strPos.X + 2, strPos.Y + 2), new Color(0, 0, 0) * TransitionAlpha, 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
         }
 
         base.Draw(transitionAlpha);

@@ -95,15 +95,15 @@ internal sealed class PlayerMenuScreen : MenuScreen
 		// Entries are cleared first so that loading content again does not duplicate the three
 		// entries.
 		this.GetEntries().Clear();
-		var menuEntry = new MenuEntry(ResourceStrings.GetString(-921619137));
-		menuEntry.SubscribeSelected(OnExitSelected);
-		this.GetEntries().Add(menuEntry);
-		var menuEntry2 = new MenuEntry(ResourceStrings.GetString(-921619160));
-		menuEntry2.SubscribeSelected(OnOptionsSelected);
-		this.GetEntries().Add(menuEntry2);
-		var menuEntry3 = new MenuEntry(ResourceStrings.GetString(-921619171));
-		menuEntry3.SubscribeSelected(OnAcceptSelected);
-		this.GetEntries().Add(menuEntry3);
+		var exitEntry = new MenuEntry(ResourceStrings.GetString(-921619137));
+		exitEntry.SubscribeSelected(OnExitSelected);
+		this.GetEntries().Add(exitEntry);
+		var optionsEntry = new MenuEntry(ResourceStrings.GetString(-921619160));
+		optionsEntry.SubscribeSelected(OnOptionsSelected);
+		this.GetEntries().Add(optionsEntry);
+		var acceptEntry = new MenuEntry(ResourceStrings.GetString(-921619171));
+		acceptEntry.SubscribeSelected(OnAcceptSelected);
+		this.GetEntries().Add(acceptEntry);
 		base.LoadContent();
 	}
 	
