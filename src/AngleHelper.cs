@@ -20,7 +20,7 @@ internal sealed class AngleHelper
 	{
 		// Loops instead of using a modulo so that any multiple of a full turn is removed; a very
 		// large input needs many passes.
-		while (angle < (0.0f - MathHelper.Pi))
+		while (angle < -MathHelper.Pi)
 		{
 			angle += MathHelper.TwoPi;
 		}

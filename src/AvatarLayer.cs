@@ -188,11 +188,11 @@ internal sealed class AvatarLayer
 			// axes.
 			var wave = (float)Math.Sin((GameManager.SessionTime * (1.5f + phase) - phase)) + 1f;
 			var horizontal = -20f + wave * 20f;
-			var vertical = (GameManager.SessionTime * 0.1f - Effects[2].Times[0]) % 1f * (0f - LayerList.MaxSize.Y);
+			var vertical = (GameManager.SessionTime * 0.1f - Effects[2].Times[0]) % 1f * -LayerList.MaxSize.Y;
 			if (PuzzleScreen.CurrentPuzzle.PuzzleOption == 1)
 			{
 				vertical = horizontal;
-				horizontal = (GameManager.SessionTime * 0.1f - Effects[2].Times[0]) % 1f * (0f - LayerList.MaxSize.X);
+				horizontal = (GameManager.SessionTime * 0.1f - Effects[2].Times[0]) % 1f * -LayerList.MaxSize.X;
 			}
 			drawPosition.Y += vertical;
 			drawPosition.X += horizontal;

@@ -56,11 +56,11 @@ sealed class ParticleBurst
         // A fresh effect copies the template scene item's settings, then is stopped until the
         // burst explodes.
         effect = new ParticleEffect();
-        ((SceneItem)(ParticleEffect)SceneManager.ActiveScene.GetTemplateItem(ResourceStrings.GetString(-921620306))).CopyValuesTo((SceneItem)effect);
+        ((ParticleEffect)SceneManager.ActiveScene.GetTemplateItem(ResourceStrings.GetString(-921620306))).CopyValuesTo(effect);
         effect.Layer = 1;
         effect.Stop();
         // variable colours, drift and rising speed for each particle
-        color = new Color((int)(byte)RandomHelper.SharedRandom().Next(0, 256), (int)(byte)RandomHelper.SharedRandom().Next(0, 256), (int)(byte)RandomHelper.SharedRandom().Next(0, 256), 255);
+        color = new Color(RandomHelper.SharedRandom().Next(0, 256), RandomHelper.SharedRandom().Next(0, 256), RandomHelper.SharedRandom().Next(0, 256), 255);
         effect.Color = color;
         drift = RandomHelper.NextFloat(-1f, 1f);
         riseSpeed = RandomHelper.NextFloat(0.50f, 1f);

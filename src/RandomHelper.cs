@@ -20,14 +20,14 @@ public static class RandomHelper
 
     public static Vector2 RandomUnitVector()
     {
-        float rad = NextFloat(0.0f, 2.0f * (float)Math.PI);
+        float rad = NextFloat(0.0f, MathHelper.TwoPi);
         return new Vector2((float)Math.Cos(rad), (float)Math.Sin(rad));
     }
 
     public static Vector2 RandomDirectionInRange(float minDegrees, float maxDegrees)
     {
         // Subtracting pi/2 moves 0 degrees to (0, -1), which is up in screen coordinates.
-        float rad = NextFloat(MathHelper.ToRadians(minDegrees), MathHelper.ToRadians(maxDegrees)) - ((float)Math.PI / 2.0f);
+        float rad = NextFloat(MathHelper.ToRadians(minDegrees), MathHelper.ToRadians(maxDegrees)) - MathHelper.PiOver2;
         return new Vector2((float)Math.Cos(rad), (float)Math.Sin(rad));
     }
 }

@@ -93,7 +93,7 @@ public sealed class SavedPuzzle
                 float targetRotation = 0f;
                 if (item.PuzzleOption == 1)
                 {
-                    targetRotation = 1.5707964f;
+                    targetRotation = MathHelper.PiOver2;
                 }
                 int tile = Tiles[x][y];
                 float rotation = Rotations[x][y];

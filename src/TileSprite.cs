@@ -40,7 +40,7 @@ public sealed class TileSprite
         Request.tint = Color.White;
         Request.scaleRatio = new Vector2(1);
         // One of four quarter turns: -pi, -pi/2, 0 or pi/2.
-        Request.rotation = (-(float)Math.PI) + ((float)RandomHelper.SharedRandom().Next(4) * (float)Math.PI * 0.5f);
+        Request.rotation = -MathHelper.Pi + RandomHelper.SharedRandom().Next(4) * MathHelper.PiOver2;
         Request.sourceRectangle = new Rectangle(column * GameManager.DefaultTileSize.X, row * GameManager.DefaultTileSize.Y, GameManager.DefaultTileSize.X, GameManager.DefaultTileSize.Y);
         Request.tint = Color.White;
         Request.IgnoreCamera = true;
