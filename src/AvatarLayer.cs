@@ -30,10 +30,10 @@ internal sealed class AvatarLayer
 	
 	private RenderTarget2D renderTarget;
 	
-	public AvatarLayer(string title, ContentManager contentManager)
+	public AvatarLayer(string description, ContentManager contentManager)
 	{
 		Effects = new Dictionary<int, KeyframeTrack>();
-		string[] parts = title.Split(new[]
+		string[] parts = description.Split(new[]
 		{
 			';'
 		});
@@ -143,7 +143,7 @@ internal sealed class AvatarLayer
 			{
 				// A new animation is queued only when the queue is empty, and the animation values
 				// are cycled through in order with wrap-around.
-				PuzzleScreen.PlayerAvatar.CueueAnimation((AvatarAnimationType)Effects[4].Values[animationIndex]);
+				PuzzleScreen.PlayerAvatar.QueueAnimation((AvatarAnimationType)Effects[4].Values[animationIndex]);
 				animationIndex++;
 				if (animationIndex >= Effects[4].Values.Count)
 				{

@@ -26,9 +26,9 @@ internal sealed class KeyframeTrack
 		Values.Add(value);
 	}
 	
-	public void AddValue(int numb)
+	public void AddValue(int value)
 	{
-		Times.Add((float)numb * 0.001f);
-		Values.Add(numb);
+		Times.Add((float)value * 0.001f);
+		Values.Add(value);
 	}
 }

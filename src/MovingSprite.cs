@@ -46,13 +46,13 @@ sealed class MovingSprite
         Vector2 pivot,
         bool isPivotRelative,
         bool ignoresCam,
-        Vector2 rVector,
+        Vector2 scroll,
         int layer,
         DrawingBlendingType blendMode)
     {
         layerIndex = layer;
         blendingType = blendMode;
-        scrollVelocity = rVector;
+        scrollVelocity = scroll;
 
         drawRequest = new DrawRequest();
         drawRequest.texture = texture;

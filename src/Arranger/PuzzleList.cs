@@ -32,8 +32,7 @@ namespace Arranger
 
                 // Each item's Load is called after deserialising because thumbnails and saved
                 // results are not stored in the XML.
-                List<PuzzleListItem> returned = (List<PuzzleListItem>)serializer.Deserialize(reader);
-                puzzleItems = returned;
+                puzzleItems = (List<PuzzleListItem>)serializer.Deserialize(reader);
                 foreach (PuzzleListItem item in puzzleItems)
                 {
                     item.Load(contentManager);
@@ -62,11 +61,11 @@ namespace Arranger
             /// <summary>
             /// Returns the first item whose Name matches exactly, or null when none does.
             /// </summary>
-            public PuzzleListItem GetPuzzleByName(string _name)
+            public PuzzleListItem GetPuzzleByName(string name)
             {
                 foreach (PuzzleListItem item in puzzleItems)
                 {
-                    if (item.Name == _name)
+                    if (item.Name == name)
                     {
                         return item;
                     }
@@ -209,15 +208,15 @@ namespace Arranger
             // grid of 8 by 6.
             int width = this.textureSize[0] / tileSize[0];
             int height = this.textureSize[1] / tileSize[1];
-            Point dimensionalSize = new Point(width, height);
+            Point gridSize = new Point(width, height);
             // Tall puzzles swap the grid, so the example above becomes 6 by 8.
             if (puzzleOption == 1) //tall
             {
-                dimensionalSize = new Point(height, width);
+                gridSize = new Point(height, width);
             }
             // A fresh SavedPuzzle is made every time, and any stored results are then applied to
             // it through UpdateValues.
-            savedPuzzle = new SavedPuzzle(name, dimensionalSize);
+            savedPuzzle = new SavedPuzzle(name, gridSize);
 
             thumbTexture = contentManager.Load<Texture2D>(Path.Combine("Puzzles", Name + "/" + Name));
             UpdateValues();

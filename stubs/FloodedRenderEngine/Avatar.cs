@@ -52,7 +52,7 @@ namespace FloodedRenderEngine
             NeedsNewAvatar = true;
         }
 
-        public void CueueAnimation(AvatarAnimationType animation)
+        public void QueueAnimation(AvatarAnimationType animation)
         {
             animations.Enqueue(animation);
         }
