@@ -42,5 +42,5 @@ public static class DataManager
     /// <summary>
     /// The XACT settings file, relative to the program folder.
     /// </summary>
-    public static string SettingsDirectory = "Content/Audio/Sounds.xgs";
+    public static string SettingsFile = "Content/Audio/Sounds.xgs";
 }

@@ -43,7 +43,7 @@ public sealed class MainGame : Microsoft.Xna.Framework.Game
         graphics.PreferredBackBufferWidth = GameManager.ScreenSize.X;
         graphics.PreferredBackBufferHeight = GameManager.ScreenSize.Y;
 
-        AudioManager.Initialize(this, DataManager.SettingsDirectory);
+        AudioManager.Initialize(this, DataManager.SettingsFile);
 
         // When the player's own music is playing, game music starts paused rather than taking over
         // playback.
