@@ -49,7 +49,7 @@ internal sealed class PuzzleScreen : GameScreen
     float zoomTimer;
     ParticleSpawner particles;
     float animateTimer;
-    bool messageBoxWaitTime;
+    bool messageBoxPending;
     bool finishedPuzzle;
     bool isThreadBusy;
 
@@ -60,7 +60,7 @@ internal sealed class PuzzleScreen : GameScreen
         PlayerCursors = new Dictionary<int, PlayerSlot>();
         PlayerCursors.Add((int)GameManager.ActivePlayer, new PlayerSlot(GameManager.ActivePlayer));
 
-        messageBoxWaitTime = false;
+        messageBoxPending = false;
         IsSolved = false;
         finishedPuzzle = false;
         CurrentPuzzle = newPuzzleListItem;
@@ -376,7 +376,7 @@ internal sealed class PuzzleScreen : GameScreen
 
     public override void Update(float timeElapsed, bool otherScreenHasFocus, bool coveredByOtherScreen)
     {
-        if (messageBoxWaitTime)
+        if (messageBoxPending)
         {
 
             if (!IsExiting && !Guide.IsVisible)
@@ -771,7 +771,7 @@ internal sealed class PuzzleScreen : GameScreen
 
     public override void Draw(float timeElapsed)
     {
-        if (messageBoxWaitTime)
+        if (messageBoxPending)
         {
             return;
         }
